@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Import
+{
+    public partial class App : Application
+    {
+    }
+}

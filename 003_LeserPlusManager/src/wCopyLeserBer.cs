@@ -1,0 +1,140 @@
+using System;
+using System.Windows;
+
+namespace LeserPlusManager
+{
+    /// <summary>
+    /// Copy configuration data from one laser to another if same readertype.
+    /// </summary>
+    public partial class wCopyLeserBer : Window
+    {
+        /// <summary>
+        /// One view serves both combos; IsSynchronizedWithCurrentItem is off in the XAML so picking
+        /// in one does not move the other.
+        /// </summary>
+        private System.Data.DataView _DV = new System.Data.DataView(gv.Stammdaten.tblLeser);
+
+        public wCopyLeserBer()
+        {
+            // Required to initialize variables
+            InitializeComponent();
+            this.Owner = Application.Current.MainWindow;
+
+            // Populate combos
+            _DV.Sort = "Bez";
+            // Virtual readers are filtered out, so they can be neither source nor destination of a
+            // copy.
+            _DV.RowFilter = $"Typ <> {Convert.ToByte(CodaBib.eLeserTyp.VIRTUELL)}";
+            this.cmbVon.ItemsSource = _DV;
+            this.cmbIn.ItemsSource = _DV;
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        private void btnApply_Click(object sender, RoutedEventArgs e)
+        {
+            try // Copy
+            {
+                // Same index in both combos means the same reader, since both share one sorted
+                // view; copying onto itself is silently skipped.
+                if (this.cmbVon.SelectedIndex >= 0 && this.cmbIn.SelectedIndex >= 0 && this.cmbVon.SelectedIndex != this.cmbIn.SelectedIndex)
+                {
+                    // If anything selected to copy
+                    if (this.cbCopyConfig.IsChecked == true || this.cbCopyTPBer.IsChecked == true)
+                    {
+                        CodaBib.dsStammdaten.tblLeserRow rVon = gv.Stammdaten.tblLeser.FindByID((int)this.cmbVon.SelectedValue); // Source row (old)
+                        CodaBib.dsStammdaten.tblLeserRow rIn = gv.Stammdaten.tblLeser.FindByID((int)this.cmbIn.SelectedValue); // Destination row (in)
+                        // Route and Tlr are separate groupings of the reader types: SATTLER250_320
+                        // belongs to both, so a pair can match on one check and fail the other.
+                        bool bVonIsRoute = (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER260_320)) || (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250_320));
+                        bool bInIsRoute = (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER260_320)) || (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250_320));
+                        bool bVonIsTlr = (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250)) || (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250_320));
+                        bool bInIsTlr = (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250)) || (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250_320));
+
+                        // Both type checks run before any data is touched, so a mismatch never
+                        // leaves a half-copied state.
+                        if (this.cbCopyTPBer.IsChecked == true && (bInIsRoute != bVonIsRoute)) { throw new Exception(LangStr.CLB6); }
+                        if (this.cbCopyConfig.IsChecked == true && (bInIsTlr != bVonIsTlr)) { throw new Exception(LangStr.CLB7); }
+
+                        // Transponder calibration values
+                        if (this.cbCopyTPBer.IsChecked == true)
+                        {
+                            // Calibration lives per transponder person in columns named by each
+                            // reader, so every person row is rewritten, not just the reader row.
+                            foreach (CodaBib.dsStammdaten.tblTPPersonRow r in gv.Stammdaten.tblTPPerson)
+                            {
+                                r[rIn.ColZS_Tbl] = r[rVon.ColZS_Tbl];
+                                r[rIn.ColA_Tbl] = r[rVon.ColA_Tbl];
+                                // Accepted immediately, so a later RejectChanges elsewhere cannot
+                                // undo the copy.
+                                r.AcceptChanges();
+                            }
+                            rIn.AnzTPGesetzt = rVon.AnzTPGesetzt;
+                            // Update flags the reader for the application's later DB write; this
+                            // dialog itself never writes to the DB.
+                            rIn.Update = true;
+                            rIn.AcceptChanges();
+
+                            // Transfer to UC
+                            System.Windows.Input.ApplicationCommands.CorrectionList.Execute(rIn, (IInputElement)((MainWindow)(Application.Current.MainWindow)).frmTransponder.Content);
+
+                            MessageBox.Show(LangStr.CLB8, String.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
+                        }
+
+                        // Reader config
+                        if (this.cbCopyConfig.IsChecked == true)
+                        {
+                            if (bVonIsTlr)
+                            {
+                                // Copy each row
+                                CodaBib.dsStammdaten.tblLeserCfgJRow rowVon = rVon.tblLeserCfgJRow;
+                                CodaBib.dsStammdaten.tblLeserCfgJRow rowNeu = rIn.tblLeserCfgJRow;
+                                CopyDataRow(rowVon, rowNeu);
+
+                                // Output Parameter
+                                CodaBib.dsStammdaten.tblLeserCfgJ_OFRow[] lOFvon = rVon.tblLeserCfgJRow.GettblLeserCfgJ_OFRows();
+                                CodaBib.dsStammdaten.tblLeserCfgJ_OFRow[] lOFneu = rIn.tblLeserCfgJRow.GettblLeserCfgJ_OFRows();
+                                // Assumes the destination has at least as many output rows as the
+                                // source, in the same order; fewer rows throws and lands in the
+                                // catch.
+                                for (int i = 0; i < lOFvon.Length; i++)
+                                {
+                                    CopyDataRow(lOFvon[i], lOFneu[i]);
+                                }
+                            }
+                            else
+                            {
+                                CodaBib.dsStammdaten.tblLeserCfg7Row rowVon = rVon.tblLeserCfg7Row;
+                                CodaBib.dsStammdaten.tblLeserCfg7Row rowNeu = rIn.tblLeserCfg7Row;
+                                CopyDataRow(rowVon, rowNeu);
+                            }
+                            rIn.Update = true;
+                            rIn.AcceptChanges();
+                            MessageBox.Show(LangStr.CLB9, String.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
+                        }
+
+                        this.Close(); // DB write by app
+                    }
+                }
+            }
+            catch (Exception ex) { gf.ShowExc(ex); }
+        }
+
+        /// <summary>
+        /// Copies every column except the first and last. With 6 columns, indices 1 to 4 are copied
+        /// and 0 and 5 kept.
+        /// </summary>
+        private void CopyDataRow(System.Data.DataRow pVon, System.Data.DataRow pIn)
+        {
+            int cnt = pIn.Table.Columns.Count;
+            for (int i = 1; i < cnt - 1; i++)
+            {
+                pIn[i] = pVon[i];
+            }
+            pIn.AcceptChanges(); // else not storable for DB
+        }
+    }
+}
