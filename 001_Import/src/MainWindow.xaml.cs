@@ -93,7 +93,7 @@ namespace Import
 
         // Fresh data sets on every run, so nothing is carried over from an earlier import.
         _SD = new dsStammdaten();
-        gf.SD_ApplyDefaults(_SD); // Default-Werte zuweisen
+        GeneralFunctions.SD_ApplyDefaults(_SD); // Default-Werte zuweisen
         _Prot = new dsProt();
 
         using (_Con = new System.Data.OleDb.OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + _FileToImport))
@@ -122,8 +122,8 @@ namespace Import
         _SD.AcceptChanges();
         _Prot.AcceptChanges();
 
-        gf.SaveSerObj(_StammdatenDat, _SD, true, false);
-        gf.SaveSerObj(_ProtDat, _Prot, true, false);
+        GeneralFunctions.SaveSerObj(_StammdatenDat, _SD, true, false);
+        GeneralFunctions.SaveSerObj(_ProtDat, _Prot, true, false);
 
         AddLogRow("\nIMPORTIERUNG ABGESCHLOSSEN!", Brushes.Black);
       }
@@ -178,9 +178,11 @@ namespace Import
 
               lvNR.Bez = lvReader.GetString(1);
               lvNR.SerienNr = lvReader.GetString(3);
-              if (lvLTyp == "7") lvNR.Typ = (int)Leser.Typen.SEK_Control_7;
-              else if (lvLTyp == "7.2") lvNR.Typ = (int)Leser.Typen.SEK_Control_7_2;
-              else if (lvLTyp == "4plus") lvNR.Typ = (int)Leser.Typen.VIGO4plus;
+              if (lvLTyp == "7") lvNR.Typ = (int)eLeserTyp.LeserA;
+              else if (lvLTyp == "7.2") lvNR.Typ = (int)eLeserTyp.Leser7;
+              else if (lvLTyp == "4plus") lvNR.Typ = (int)eLeserTyp.LeserF;
+              // Transponder-Plätze je Typ, wie sie der Gateway bei der Erkennung annimmt:
+              lvNR.AnzTPMax = (lvLTyp == "4plus") ? 100 : (lvLTyp == "7") ? 500 : 1000;
               lvNR.Update = false;
 
               _SD.tblLeser.AddtblLeserRow(lvNR);

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using CodaBib;
-using CodaBib.dsProtTableAdapters;
 using System.Collections;
 
 
@@ -451,7 +450,7 @@ namespace LeserGateway
                   }
                   if (dtLiveEvents.Count > 0)
                   {
-                    _CBChannel.NewLiveEvent(gf.ObjToByteArr(dtLiveEvents));
+                    _CBChannel.NewLiveEvent(GeneralFunctions.ObjToByteArr(dtLiveEvents));
                   }
                   first = false;
                 }
@@ -610,7 +609,7 @@ namespace LeserGateway
 
                   if (dtLiveEvents.Count > 0)
                   {
-                    _CBChannel.NewLiveEvent(gf.ObjToByteArr(dtLiveEvents));
+                    _CBChannel.NewLiveEvent(GeneralFunctions.ObjToByteArr(dtLiveEvents));
                   }
                   first = false;
                 }
@@ -1256,7 +1255,7 @@ namespace LeserGateway
               throw new Exception("LGE40");
           }
 
-          _CBChannel.EventsReadFinished(gf.ObjToByteArr(dtEvents));
+          _CBChannel.EventsReadFinished(GeneralFunctions.ObjToByteArr(dtEvents));
           _LastStillAlive = DateTime.Now;
         }
         finally
@@ -1317,7 +1316,7 @@ namespace LeserGateway
           }
           sendProg.SendMax();
           ((DataTable)dtEvents).AcceptChanges();
-          _CBChannel.EventsReadFinished(gf.ObjToByteArr(dtEvents));
+          _CBChannel.EventsReadFinished(GeneralFunctions.ObjToByteArr(dtEvents));
           _LastStillAlive = DateTime.Now;
         }
         finally
@@ -1374,7 +1373,7 @@ namespace LeserGateway
           }
           sendProg.SendMax();
           ((DataTable)dtEvents).AcceptChanges();
-          _CBChannel.EventsReadFinished(gf.ObjToByteArr(dtEvents));
+          _CBChannel.EventsReadFinished(GeneralFunctions.ObjToByteArr(dtEvents));
           _LastStillAlive = DateTime.Now;
         }
         finally
@@ -1413,7 +1412,7 @@ namespace LeserGateway
 
           if (_CTS.IsCancellationRequested) return;
 
-          dsTP_ZS dsTP_ZS = gf.ByteArrToObj(pDSTP_ZS) as dsTP_ZS;
+          dsTP_ZS dsTP_ZS = GeneralFunctions.ByteArrToObj(pDSTP_ZS) as dsTP_ZS;
           int anzTP = (dsTP_ZS.tblTP.Count < _MaxTP) ? dsTP_ZS.tblTP.Count : _MaxTP;
           cSendProgress sendProg = new cSendProgress(_CBChannel, anzTP - 1, 0.5);
 
@@ -1686,7 +1685,7 @@ namespace LeserGateway
 
           _CBChannel.SetStatusText("LG5");
 
-          _CBChannel.LoadTP_ZS_Finished(gf.ObjToByteArr(dsTP_ZS));
+          _CBChannel.LoadTP_ZS_Finished(GeneralFunctions.ObjToByteArr(dsTP_ZS));
           _LastStillAlive = DateTime.Now;
         }
         finally
