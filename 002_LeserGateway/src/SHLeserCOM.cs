@@ -101,6 +101,20 @@ namespace LeserGateway
     }
     ////////////////////////////////////////////
 
+    private void PollDataReceived(SerialPort pSP)
+    {
+      try
+      {
+        while (!_CTS.IsCancellationRequested && pSP.IsOpen)
+        {
+          if (pSP.BytesToRead > 0) _SP_DataReceived(pSP, null);
+          else Thread.Sleep(1);
+        }
+      }
+      catch {}   // port closed
+    }
+    ////////////////////////////////////////////
+
     protected void WriteLine(string pData, bool pAppendCRC)
     {
       byte[] sendData;
@@ -200,6 +214,8 @@ namespace LeserGateway
 
         if (_CTS.IsCancellationRequested) return;
         _SP.Open();
+        if (Type.GetType("Mono.Runtime") != null)   // Mono's SerialPort never raises DataReceived: poll for it
+          Task.Factory.StartNew(() => PollDataReceived(_SP), TaskCreationOptions.LongRunning);
         if (_CTS.IsCancellationRequested) return;
 
         sendProg.SendNextValue();           ////////////////////////////////////////////////////////1
@@ -1307,8 +1323,8 @@ namespace LeserGateway
             else                                                     // Leser7:
               row = GiveEvent7(dtEvents, _LastLine.Substring(4, _LastLine.Length - 6), pLeserID, c);
 
-            // Wurde der soeben neu in dtEvents eingefügte Ereignis im gewünschten Zeitbereich ?
-            if ((row != null) && (row.Wann >= pVon) && (row.Wann <= pBis))
+            // Nur Ereignisse im gewünschten Zeitbereich behalten: liegt der soeben eingefügte außerhalb, wird er entfernt
+            if ((row != null) && ((row.Wann < pVon) || (row.Wann > pBis)))
             {
               ((DataRow)row).Delete();
             }
