@@ -318,22 +318,10 @@ namespace CodaBib
       }
     }
 
-    public class tblZeitschema2Row : cTypedRow
+    public class tblZeitschema2Row : cZeitfensterRow
     {
       public tblZeitschema2Row(DataRowBuilder rb) : base(rb) { }
 
-      public int ID { get { return Get<int>("ID"); } set { this["ID"] = value; } }
-      public byte StdVon { get { return Get<byte>("StdVon"); } set { this["StdVon"] = value; } }
-      public byte MinVon { get { return Get<byte>("MinVon"); } set { this["MinVon"] = value; } }
-      public byte StdBis { get { return Get<byte>("StdBis"); } set { this["StdBis"] = value; } }
-      public byte MinBis { get { return Get<byte>("MinBis"); } set { this["MinBis"] = value; } }
-      public bool Montag { get { return Get<bool>("Montag"); } set { this["Montag"] = value; } }
-      public bool Dienstag { get { return Get<bool>("Dienstag"); } set { this["Dienstag"] = value; } }
-      public bool Mittwoch { get { return Get<bool>("Mittwoch"); } set { this["Mittwoch"] = value; } }
-      public bool Donnerstag { get { return Get<bool>("Donnerstag"); } set { this["Donnerstag"] = value; } }
-      public bool Freitag { get { return Get<bool>("Freitag"); } set { this["Freitag"] = value; } }
-      public bool Samstag { get { return Get<bool>("Samstag"); } set { this["Samstag"] = value; } }
-      public bool Sonntag { get { return Get<bool>("Sonntag"); } set { this["Sonntag"] = value; } }
       public tblZeitschema1Row tblZeitschema1Row { get { return (tblZeitschema1Row)GetParentRow(Table.ParentRelations["tblZeitschema1_tblZeitschema2"]); } }
     }
 
