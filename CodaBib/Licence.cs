@@ -56,12 +56,4 @@ namespace CodaBib
   {
     public byte LangID = 0;    // 0 = eingebaute Sprache, n >= 2 = LangStr.AvailLang[n-1]
   }
-
-  /// <summary>Backup file of the manager: the raw bytes of Stammdaten.dat and Prot.dat.</summary>
-  [Serializable]
-  public class cBackup
-  {
-    public byte[] Stammdaten;
-    public byte[] Prot;
-  }
 }

@@ -41,12 +41,12 @@ namespace LeserPlusManager
         public MainWindow()
         {
             InitializeComponent();
-            gridButtonsUnten.DataContext = gv.BGJobRuns;
-            this.Title += " v" + CodaBib.gf.AssemblyVersion;
+            gridButtonsUnten.DataContext = AppGlobals.BGJobRuns;
+            this.Title += " v" + CodaBib.GeneralFunctions.AssemblyVersion;
 
             Task.Factory.StartNew(() => UpdateCheck());
 
-            if (gv.Licence.HatDongle)
+            if (AppGlobals.Licence.HatDongle)
             {
                 _Timer = new DispatcherTimer();
                 _Timer.Tick += new EventHandler(_Timer_Tick);
@@ -57,9 +57,9 @@ namespace LeserPlusManager
         
         private void _Timer_Tick(object sender, EventArgs e)
         {
-            if (!gv.BGJobRuns.BGJobRuns) //nicht in BG-job 
+            if (!AppGlobals.BGJobRuns.BGJobRuns) //nicht in BG-job 
             {
-                while (CodaBibC.IsThisMyDongle(1, gv.DongleNr) != 10000) //Dongle prüfen
+                while (CodaBibC.IsThisMyDongle(1, AppGlobals.DongleNr) != 10000) //Dongle prüfen
                 {
                     if (MessageBox.Show(LangStr.MW10 + Environment.NewLine + Environment.NewLine + LangStr.MW11 + Environment.NewLine + LangStr.MW12,
                         LangStr.Dongle, MessageBoxButton.OKCancel, MessageBoxImage.Exclamation) == MessageBoxResult.Cancel)
@@ -73,7 +73,7 @@ namespace LeserPlusManager
         
         private void mnuEnd_Click(object sender, RoutedEventArgs e)
         {
-            if (!gv.BGJobRuns.BGJobRuns)
+            if (!AppGlobals.BGJobRuns.BGJobRuns)
                 Close();
         }
         private void mnuInfo_Click(object sender, RoutedEventArgs e)
@@ -83,7 +83,7 @@ namespace LeserPlusManager
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (gv.BGJobRuns.BGJobRuns)
+            if (AppGlobals.BGJobRuns.BGJobRuns)
             {
                 e.Cancel = true;
                 MessageBox.Show(LangStr.MW1, string.Empty, MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -93,7 +93,7 @@ namespace LeserPlusManager
             if (_Timer != null)
                 _Timer.Stop();
 
-            gv.AppIsClosing = true;
+            AppGlobals.AppIsClosing = true;
             this.Hide();
             ((pgOnline)frmOnline.Content).DisconnectAll();
         }
@@ -102,7 +102,7 @@ namespace LeserPlusManager
         {
             if (e.Parameter == null)
                 return;
-            if (gv.BGJobRuns.BGJobRuns)
+            if (AppGlobals.BGJobRuns.BGJobRuns)
                 return;
 
             string s = e.Parameter as string;
@@ -112,38 +112,38 @@ namespace LeserPlusManager
 
         private void mnuAppOptions_Click(object sender, RoutedEventArgs e)
         {
-            if (!gv.BGJobRuns.BGJobRuns)
+            if (!AppGlobals.BGJobRuns.BGJobRuns)
                 new wAppOptions().ShowDialog();
         }
 
         private void mnuImportOldDB_Click(object sender, RoutedEventArgs e)
         {
-            if (!gv.BGJobRuns.BGJobRuns)
+            if (!AppGlobals.BGJobRuns.BGJobRuns)
                 try
                 {//Import.exe starten
                     System.Diagnostics.Process.Start("Import.exe");
                     this.Close();
                 }
-                catch (Exception ex) { gf.ShowExc(ex); }
+                catch (Exception ex) { AppHelpers.ShowExc(ex); }
         }
 
         private void mnuSaveDB_Click(object sender, RoutedEventArgs e)
         {
-            if (!gv.BGJobRuns.BGJobRuns)
+            if (!AppGlobals.BGJobRuns.BGJobRuns)
                 try
                 {
-                    gf.SaveSD_BGTask();
+                    AppHelpers.SaveSD_BGTask().Wait();   // the file is read below
                     DateTime d = DateTime.Now;
                     _SaveDlg.FileName = "Backup_" + d.ToString("ddMMyyyy_HHmmss");
                     if (_SaveDlg.ShowDialog() == true) //OK-Click
                     {//Backup sichern (Stammdaten und Prot)
                         cBackup bak = new cBackup();
-                        using (FileStream fs = new FileStream(gc.StammdatenDat, FileMode.Open, FileAccess.Read))
+                        using (FileStream fs = new FileStream(AppPaths.StammdatenDat, FileMode.Open, FileAccess.Read))
                         {
                             bak.Stammdaten = new byte[fs.Length];
                             fs.Read(bak.Stammdaten, 0, bak.Stammdaten.Length);
                         }
-                        using (FileStream fs = new FileStream(gc.ProtDat, FileMode.Open, FileAccess.Read))
+                        using (FileStream fs = new FileStream(AppPaths.ProtDat, FileMode.Open, FileAccess.Read))
                         {
                             bak.Prot = new byte[fs.Length];
                             fs.Read(bak.Prot, 0, bak.Prot.Length);
@@ -155,11 +155,11 @@ namespace LeserPlusManager
                         }
                     }
                 }
-                catch (Exception ex) { gf.ShowExc(ex); }
+                catch (Exception ex) { AppHelpers.ShowExc(ex); }
         }
         private void mnuRestoreDB_Click(object sender, RoutedEventArgs e)
         {
-            if (!gv.BGJobRuns.BGJobRuns)
+            if (!AppGlobals.BGJobRuns.BGJobRuns)
                 try
                 {
                     if (MessageBox.Show(LangStr.MW2 + Environment.NewLine +
@@ -178,11 +178,11 @@ namespace LeserPlusManager
                                 bf.Binder = new BackupBinder();
                                 bak = (cBackup)bf.Deserialize(fs);
                             }
-                            using (FileStream fs = new FileStream(gc.StammdatenDat, FileMode.Create, FileAccess.Write))
+                            using (FileStream fs = new FileStream(AppPaths.StammdatenDat, FileMode.Create, FileAccess.Write))
                             {
                                 fs.Write(bak.Stammdaten, 0, bak.Stammdaten.Length);
                             }
-                            using (FileStream fs = new FileStream(gc.ProtDat, FileMode.Create, FileAccess.Write))
+                            using (FileStream fs = new FileStream(AppPaths.ProtDat, FileMode.Create, FileAccess.Write))
                             {
                                 fs.Write(bak.Prot, 0, bak.Prot.Length);
                             }
@@ -193,7 +193,7 @@ namespace LeserPlusManager
                         }
                     }
                 }
-                catch (Exception ex) { gf.ShowExc(ex); }
+                catch (Exception ex) { AppHelpers.ShowExc(ex); }
         }
 
         private sealed class BackupBinder : SerializationBinder
@@ -208,16 +208,16 @@ namespace LeserPlusManager
 
         private void mnuCheckUpdate_Click(object sender, RoutedEventArgs e)
         {
-            if (!gv.BGJobRuns.BGJobRuns)
+            if (!AppGlobals.BGJobRuns.BGJobRuns)
             {
-                gf.SaveSD_BGTask();
+                AppHelpers.SaveSD_BGTask();
                 new wUpdateCheck().ShowDialog();
             }
         }
 
         private void UpdateCheck()
         {
-            var lStammdaten = gv.Stammdaten.tblOptions[0];
+            var lStammdaten = AppGlobals.Stammdaten.tblOptions[0];
 
             try
             {
@@ -225,23 +225,23 @@ namespace LeserPlusManager
 
                 Thread.Sleep(1000); //Hauptfenster soll zuerst da sein!
                 WebClient lWC = new WebClient() { Proxy = null };
-                string lvLast = lWC.DownloadString(@"http://www.vendor.example/lpm/version.txt");
+                string lvLast = lWC.DownloadString(AppPaths.VersionURL);
 
                 string[] lvLS = lvLast.Split(new string[] { "\r\n", "\n" }, System.StringSplitOptions.None);
                 if (lvLS.Length < 4)
                     throw new Exception("Versions Info ungültig.");
 
-                lock (gv.Stammdaten)
+                lock (AppGlobals.Stammdaten)
                 {
                     lStammdaten.LizenzServerIP = lvLS[3];
                     lStammdaten.AcceptChanges();
                 }
 
-                if (CodaBib.gf.IsNewVersionHigher(lvLS[0]))
+                if (CodaBib.GeneralFunctions.IsNewVersionHigher(lvLS[0]))
                 {
                     lAction = new Action(() =>
                     {
-                        var lOptions = gv.Stammdaten.tblOptions[0];
+                        var lOptions = AppGlobals.Stammdaten.tblOptions[0];
                         if (lOptions.IsLastNewVersionNull() || lOptions.LastNewVersion != lvLS[0])
                         {//neue Version liegt bereit
                             lOptions.LastNewVersion = lvLS[0];
@@ -259,9 +259,9 @@ namespace LeserPlusManager
             {
                 DateTime lOldLicence = DateTime.MinValue;
 
-                CodaBib.Licence lCurLicence = File.Exists(gc.LicenceDat) || gv.Licence.HatDongle ? gv.Licence : null;
-                if (File.Exists(gc.LicenceDat))
-                    lOldLicence = new FileInfo(gc.LicenceDat).LastWriteTime;
+                CodaBib.Licence lCurLicence = File.Exists(AppPaths.LicenceDat) || AppGlobals.Licence.HatDongle ? AppGlobals.Licence : null;
+                if (File.Exists(AppPaths.LicenceDat))
+                    lOldLicence = new FileInfo(AppPaths.LicenceDat).LastWriteTime;
 
                 LincenceRequest lSR = new LincenceRequest();
                 lSR.FillElements();
@@ -283,32 +283,32 @@ namespace LeserPlusManager
                 lBi.Security.Message.ClientCredentialType = MessageCredentialType.None;
 
                 ChannelFactory<ISCLizenzRequestCOM> lFabr = new ChannelFactory<ISCLizenzRequestCOM>(lBi,
-                    "net.tcp://" + lStammdaten.LizenzServerIP + ":7117/LizenzRequest");
+                    "net.tcp://" + lStammdaten.LizenzServerIP + ":" + AppPaths.LizenzServerRequestPort + "/LizenzRequest");
                 ISCLizenzRequestCOM lDasOb = lFabr.CreateChannel();
 
                 string lMachinename = null;
                 try { lMachinename = Environment.MachineName; } catch { lMachinename = null; }
                 DateTime lDT = DateTime.MinValue;
-                if (File.Exists(gc.StammdatenDat))
-                    try { lDT = new FileInfo(gc.StammdatenDat).CreationTime; } catch { lDT = DateTime.MinValue; } //Install Zeit
+                if (File.Exists(AppPaths.StammdatenDat))
+                    try { lDT = new FileInfo(AppPaths.StammdatenDat).CreationTime; } catch { lDT = DateTime.MinValue; } //Install Zeit
 
-                if (!lDasOb.Subscribe2(CodaBib.gf.ObjToByteArr(lSR), CodaBib.gf.AssemblyVersion, lMachinename, Environment.UserName, Environment.OSVersion.VersionString, lDT))
+                if (!lDasOb.Subscribe2(CodaBib.GeneralFunctions.ObjToByteArr(lSR), CodaBib.GeneralFunctions.AssemblyVersion, lMachinename, Environment.UserName, Environment.OSVersion.VersionString, lDT))
                 {
                     lFabr.Close();
                     throw new Exception();
                 }
 
-                byte[] lCurLicenceBA = lCurLicence == null ? null : CodaBib.gf.ObjToByteArr(lCurLicence);
+                byte[] lCurLicenceBA = lCurLicence == null ? null : CodaBib.GeneralFunctions.ObjToByteArr(lCurLicence);
                 byte[] lData = lDasOb.LicenceGet2(lCurLicenceBA, lOldLicence);
                 lFabr.Close();
 
                 if (lData != null) //neue Lizenz dabei
                 {
-                    Licence lLicence = (Licence)CodaBib.gf.ByteArrToObj(lData);
+                    Licence lLicence = (Licence)CodaBib.GeneralFunctions.ByteArrToObj(lData);
                     //in Datei sichern
-                    CodaBib.gf.SaveSerObj(gc.LicenceDat, lLicence, false, true);
+                    CodaBib.GeneralFunctions.SaveSerObj(AppPaths.LicenceDat, lLicence, false, true);
                     //und gleich Lizenz aktualisieren
-                    gv.Licence = lLicence;
+                    AppGlobals.Licence = lLicence;
 
                     //--NEU LizenzAvailableInfo machen
                     this.Dispatcher.BeginInvoke(new Action(() =>
@@ -324,9 +324,9 @@ namespace LeserPlusManager
         {
             try
             {
-                System.Diagnostics.Process.Start(gc.StartupDir + "LPMBeschreibung.pdf");
+                System.Diagnostics.Process.Start(AppPaths.StartupDir + "LPMBeschreibung.pdf");
             }
-            catch (Exception ex) { gf.ShowExc(ex); }
+            catch (Exception ex) { AppHelpers.ShowExc(ex); }
         }
 
         private void mnuLizenzInfo_Click(object sender, RoutedEventArgs e)

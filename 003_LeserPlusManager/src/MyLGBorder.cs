@@ -6,9 +6,9 @@ using System.Windows.Media;
 namespace LeserPlusManager
 {
     /// <summary>
-    /// Signature shared by the Click and WantDel events; passes the row the box was built for.
+    /// Signature shared by the Click and WantDel events; passes the clicked box and the row it was built for.
     /// </summary>
-    public delegate void MyLGBorder_Click(Border pSender, CodaBib.dsStammdaten.tblLGRow pRow);
+    public delegate void MyLGBorder_Click(MyLGBorder pLGBorder, CodaBib.dsStammdaten.tblLGRow pRow);
 
     /// <summary>
     /// LG box for main page visual.
@@ -61,7 +61,7 @@ namespace LeserPlusManager
         private void lvMI_Click(object sender, RoutedEventArgs e)
         {
             // Both the delete menu and the click are ignored while a background job runs.
-            if (this.WantDel != null && !gv.BGJobRuns.BGJobRuns)
+            if (this.WantDel != null && !AppGlobals.BGJobRuns.BGJobRuns)
             {
                 this.WantDel(this, this._Row);
             }
@@ -69,7 +69,7 @@ namespace LeserPlusManager
 
         private void lvLbl_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (this.Click != null && !gv.BGJobRuns.BGJobRuns)
+            if (this.Click != null && !AppGlobals.BGJobRuns.BGJobRuns)
             {
                 this.Click(this, this._Row);
             }
@@ -84,7 +84,7 @@ namespace LeserPlusManager
 
         private void lvLbl_MouseEnter(object sender, MouseEventArgs e)
         {
-            if (!gv.BGJobRuns.BGJobRuns)
+            if (!AppGlobals.BGJobRuns.BGJobRuns)
             {
                 // The context menu is removed during background jobs so delete cannot even be
                 // offered; it is restored on the next enter.

@@ -14,7 +14,7 @@ namespace LeserPlusManager
     {
         public Object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
-            dsStammdaten.tblZeitschema1Row r = gv.Stammdaten.tblZeitschema1.FindByID(System.Convert.ToInt32(value));
+            dsStammdaten.tblZeitschema1Row r = AppGlobals.Stammdaten.tblZeitschema1.FindByID(System.Convert.ToInt32(value));
             if (r != null) { return r.Bez; }
             else { return string.Empty; }
         }

@@ -16,11 +16,11 @@ namespace LeserPlusManager
     public partial class pgEreignisse : Page
         {
         /// <summary>
-        /// Both views are created when the page is constructed, so gv.Prot and gv.Stammdaten must
+        /// Both views are created when the page is constructed, so AppGlobals.Prot and AppGlobals.Stammdaten must
         /// already be loaded by then.
         /// </summary>
-        DataView _DV = new DataView(gv.Prot.tblEvents);
-        DataView _DV_tblLeser = new DataView(gv.Stammdaten.tblLeser);
+        DataView _DV = new DataView(AppGlobals.Prot.tblEvents);
+        DataView _DV_tblLeser = new DataView(AppGlobals.Stammdaten.tblLeser);
 
         cEreignissBerechtigungConverter _EreignissBerechtigungConverter;
         cEreignissSchaltEreignisConverter _EreignissSchaltEreignisConverter;
@@ -29,7 +29,7 @@ namespace LeserPlusManager
         public pgEreignisse()
             {
             InitializeComponent();
-            DataContext = gv.BGJobRuns;
+            DataContext = AppGlobals.BGJobRuns;
             _EreignissBerechtigungConverter = this.Resources["cEreignissBerechtigungConverter1"] as cEreignissBerechtigungConverter;
             _EreignissSchaltEreignisConverter = this.FindResource("cEreignissSchaltEreignisConverter1") as cEreignissSchaltEreignisConverter;
             _DV_tblLeser.Sort = "Bez";
@@ -52,27 +52,27 @@ namespace LeserPlusManager
 
         void mnuDelAll_Click(object sender, RoutedEventArgs e)
             {
-            // The lock on gv.Prot keeps the table from being cleared while other code using the
+            // The lock on AppGlobals.Prot keeps the table from being cleared while other code using the
             // same lock writes to it or saves it.
-            lock (gv.Prot)
+            lock (AppGlobals.Prot)
                 {
-                gv.Prot.tblEvents.Clear();
+                AppGlobals.Prot.tblEvents.Clear();
                 // AcceptChanges turns the removed rows into real deletions before the data set is
-                // serialised to gc.ProtDat.
-                gv.Prot.AcceptChanges();
-                CodaBib.gf.SaveSerObj(gc.ProtDat, gv.Prot, true, false);
+                // serialised to AppPaths.ProtDat.
+                AppGlobals.Prot.AcceptChanges();
+                CodaBib.GeneralFunctions.SaveSerObj(AppPaths.ProtDat, AppGlobals.Prot, true, false);
                 }
             }
 
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
             {
-            mnuDelAll.IsEnabled = gv.Prot.tblEvents.Rows.Count > 0;
+            mnuDelAll.IsEnabled = AppGlobals.Prot.tblEvents.Rows.Count > 0;
             mnuDelMarked.IsEnabled = dataGrid1.SelectedItems.Count > 0;
             }
 
         void mnuDelMarked_Click(object sender, RoutedEventArgs e)
             {
-            lock (gv.Prot)
+            lock (AppGlobals.Prot)
                 {
                 // The grid is read-only and refuses row deletion, so both flags are lifted only
                 // for the Delete command and set back straight after it.
@@ -86,8 +86,8 @@ namespace LeserPlusManager
 
                 // The Delete command only marks the selected rows as deleted; AcceptChanges
                 // removes them before the save.
-                gv.Prot.AcceptChanges();
-                CodaBib.gf.SaveSerObj(gc.ProtDat, gv.Prot, true, false);
+                AppGlobals.Prot.AcceptChanges();
+                CodaBib.GeneralFunctions.SaveSerObj(AppPaths.ProtDat, AppGlobals.Prot, true, false);
                 }
             }
 
@@ -149,7 +149,7 @@ namespace LeserPlusManager
                                 }
                             }
                         }
-                    catch (Exception exc) { gf.ShowExc(exc); }
+                    catch (Exception exc) { AppHelpers.ShowExc(exc); }
                     }
                 }
             }

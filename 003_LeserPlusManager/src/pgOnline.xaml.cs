@@ -15,7 +15,7 @@ namespace LeserPlusManager
     /// </summary>
     public partial class pgOnline : Page
         {
-        dsStammdaten.tblOptionsRow _OptionsRow = gv.Stammdaten.tblOptions[0];
+        dsStammdaten.tblOptionsRow _OptionsRow = AppGlobals.Stammdaten.tblOptions[0];
 
         /// <summary>
         /// Counted over all gateways and raised or lowered each time a reader control is added or
@@ -23,7 +23,7 @@ namespace LeserPlusManager
         /// </summary>
         int _LeserOnline = 0;          // es dürfen für alle Lesegeräte zusammengerechnet nur n Leser gleichzeitig online sein.
 
-        System.Data.DataView _DV_LE = new System.Data.DataView(gv.LiveEvents_DT);
+        System.Data.DataView _DV_LE = new System.Data.DataView(AppGlobals.LiveEvents_DT);
         bool _FirstVis = true;
 
         public pgOnline()
@@ -41,9 +41,9 @@ namespace LeserPlusManager
             dgLiveEvents.Columns[3].SortDirection = System.ComponentModel.ListSortDirection.Descending;
             dgLiveEvents.Items.SortDescriptions.Add(new System.ComponentModel.SortDescription("Wann", System.ComponentModel.ListSortDirection.Descending));
 
-            btnNewLG.DataContext = gv.BGJobRuns;
+            btnNewLG.DataContext = AppGlobals.BGJobRuns;
 
-            foreach (dsStammdaten.tblLGRow row in gv.Stammdaten.tblLG)
+            foreach (dsStammdaten.tblLGRow row in AppGlobals.Stammdaten.tblLG)
                 DisplayLG(row, -1);
             }
 
@@ -52,17 +52,17 @@ namespace LeserPlusManager
             {
             // The licence caps how many gateways may exist, for example a limit of 2 blocks a
             // third gateway.
-            if (gv.Stammdaten.tblLG.Rows.Count >= gv.Licence.AnzLeserGateways)
+            if (AppGlobals.Stammdaten.tblLG.Rows.Count >= AppGlobals.Licence.AnzLeserGateways)
                 {
-                MessageBox.Show(LangStr.ILGM + gv.Licence.AnzLeserGateways + LangStr.LB_LG, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(LangStr.ILGM + AppGlobals.Licence.AnzLeserGateways + LangStr.LB_LG, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
                 }
 
-            dsStammdaten.tblLGRow row = gv.Stammdaten.tblLG.NewtblLGRow();
+            dsStammdaten.tblLGRow row = AppGlobals.Stammdaten.tblLG.NewtblLGRow();
             wndLeserGateway wnd = new wndLeserGateway(row);
             if (wnd.ShowDialog().GetValueOrDefault())
                 {
-                gv.Stammdaten.tblLG.AddtblLGRow(row);
+                AppGlobals.Stammdaten.tblLG.AddtblLGRow(row);
                 // Rows are accepted as soon as they are added, so later saves do not see them as
                 // pending inserts.
                 row.AcceptChanges();
@@ -71,14 +71,14 @@ namespace LeserPlusManager
                     dsStammdaten.tblLG_CPRow rowTMP;
                     foreach (dsStammdaten.tblLG_CPRow rowLG_CP in wnd._DT_Tmp)
                         {
-                        rowTMP = gv.Stammdaten.tblLG_CP.AddtblLG_CPRow(row, rowLG_CP.CP);
+                        rowTMP = AppGlobals.Stammdaten.tblLG_CP.AddtblLG_CPRow(row, rowLG_CP.CP);
                         rowTMP.AcceptChanges();
                         }
                     }
 
                 // The channel rows are added before saving and displaying, because DisplayLG
                 // builds one reader per channel row.
-                gf.SaveSD_BGTask();
+                AppHelpers.SaveSD_BGTask();
                 DisplayLG(row, -1);
                 }
             }
@@ -104,9 +104,9 @@ namespace LeserPlusManager
                     {
                     // Once the licence limit is reached, the rest of this gateway's channels are
                     // not shown and the message is shown once for this gateway.
-                    if (_LeserOnline >= gv.Licence.AnzLeserGleichzeitigOnline)
+                    if (_LeserOnline >= AppGlobals.Licence.AnzLeserGleichzeitigOnline)
                         {
-                        MessageBox.Show(LangStr.ILGM + gv.Licence.AnzLeserGleichzeitigOnline + LangStr.OM1, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        MessageBox.Show(LangStr.ILGM + AppGlobals.Licence.AnzLeserGleichzeitigOnline + LangStr.OM1, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
                         break;
                         }
 
@@ -187,12 +187,12 @@ namespace LeserPlusManager
                     dsStammdaten.tblLG_CPRow newLG_cpRow;
                     foreach (dsStammdaten.tblLG_CPRow lg_cpRow in wnd._DT_Tmp)
                         {
-                        newLG_cpRow = gv.Stammdaten.tblLG_CP.AddtblLG_CPRow(pRow, lg_cpRow.CP);
+                        newLG_cpRow = AppGlobals.Stammdaten.tblLG_CP.AddtblLG_CPRow(pRow, lg_cpRow.CP);
                         newLG_cpRow.AcceptChanges();
                         }
                     }
 
-                gf.SaveSD_BGTask();
+                AppHelpers.SaveSD_BGTask();
                 DisplayLG(pRow, idx);
                 }
             else
@@ -208,7 +208,7 @@ namespace LeserPlusManager
             RemoveLG(pLGBorder);
             pRow.Delete();
             pRow.AcceptChanges();
-            gf.SaveSD_BGTask();
+            AppHelpers.SaveSD_BGTask();
             }
 
 
@@ -216,7 +216,7 @@ namespace LeserPlusManager
 
         public void mnuAllLeser_ReadNewEvents_Click(object sender, RoutedEventArgs e)
             {
-            if (!gv.Licence.EreignisseHolenMoeglich)
+            if (!AppGlobals.Licence.EreignisseHolenMoeglich)
                 {
                 MessageBox.Show(LangStr.OM2, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -271,14 +271,14 @@ namespace LeserPlusManager
                     {
                     // With no gateways configured, the auto-detection dialog opens about a second
                     // after the page first appears, run on the UI thread through the dispatcher.
-                    if (gv.Stammdaten.tblLG.Count <= 0)
+                    if (AppGlobals.Stammdaten.tblLG.Count <= 0)
                         Task.Factory.StartNew(() =>
                             {
                             Thread.Sleep(1000);
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                                 {
                                 if (new wAutoDetection().ShowDialog().GetValueOrDefault())
-                                    foreach(dsStammdaten.tblLGRow row in gv.Stammdaten.tblLG)
+                                    foreach(dsStammdaten.tblLGRow row in AppGlobals.Stammdaten.tblLG)
                                        DisplayLG(row, -1);
                                 }));
                             });
@@ -288,7 +288,7 @@ namespace LeserPlusManager
                 }
             else
                 {
-                lock (gv.Stammdaten)
+                lock (AppGlobals.Stammdaten)
                     {
                     _OptionsRow.LE_Expanded = expanderLiveEvents.IsExpanded;
                     // Height is only saved while expanded, because when collapsed the row is Auto
@@ -309,7 +309,7 @@ namespace LeserPlusManager
                 }
             else
                 {
-                lock (gv.Stammdaten)
+                lock (AppGlobals.Stammdaten)
                     {
                     // The expanded height is saved before switching to Auto, so reopening restores
                     // it.

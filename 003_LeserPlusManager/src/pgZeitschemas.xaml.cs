@@ -22,9 +22,9 @@ namespace LeserPlusManager
 		private int _NewIdx = 0;
 		private cZeitschemaConverter2 _ZeitschemaConverter2;
 
-		private System.Data.DataView _DV3 = new System.Data.DataView(gv.Stammdaten.tblZeitschema3); 
-		private System.Data.DataView _DV2 = new System.Data.DataView(gv.Stammdaten.tblZeitschema2);
-		private System.Data.DataView _DV1 = new System.Data.DataView(gv.Stammdaten.tblZeitschema1);
+		private System.Data.DataView _DV3 = new System.Data.DataView(AppGlobals.Stammdaten.tblZeitschema3); 
+		private System.Data.DataView _DV2 = new System.Data.DataView(AppGlobals.Stammdaten.tblZeitschema2);
+		private System.Data.DataView _DV1 = new System.Data.DataView(AppGlobals.Stammdaten.tblZeitschema1);
 		/// <summary>
 		/// Filter for the detail views while no schema is selected.
 		/// </summary>
@@ -46,10 +46,10 @@ namespace LeserPlusManager
 
 			// Handlers hang on the shared global tables, so edits made anywhere in the program
 			// reach them, not only edits made on this page.
-			gv.Stammdaten.tblZeitschema1.ColumnChanging += new DataColumnChangeEventHandler(this.tblZeitschema1_ColumnChanging);
-			gv.Stammdaten.tblZeitschema1.ColumnChanged += new DataColumnChangeEventHandler(this.tblZeitschema1_ColumnChanged);
-			gv.Stammdaten.tblZeitschema2.RowChanged += new DataRowChangeEventHandler(this.tblZeitschema2_RowChanged);
-			gv.Stammdaten.tblZeitschema3.RowChanged += new DataRowChangeEventHandler(this.tblZeitschema3_RowChanged);
+			AppGlobals.Stammdaten.tblZeitschema1.ColumnChanging += new DataColumnChangeEventHandler(this.tblZeitschema1_ColumnChanging);
+			AppGlobals.Stammdaten.tblZeitschema1.ColumnChanged += new DataColumnChangeEventHandler(this.tblZeitschema1_ColumnChanged);
+			AppGlobals.Stammdaten.tblZeitschema2.RowChanged += new DataRowChangeEventHandler(this.tblZeitschema2_RowChanged);
+			AppGlobals.Stammdaten.tblZeitschema3.RowChanged += new DataRowChangeEventHandler(this.tblZeitschema3_RowChanged);
 
 
 			this._DT_SF.AddtblStdMinRow(0, LangStr.SF_Keine);
@@ -152,9 +152,9 @@ namespace LeserPlusManager
 					{
 						// Person columns from index 4 come in pairs per reader: the schema name,
 						// then an active flag. Column 4 belongs to reader 0, column 6 to reader 1.
-						for (int i = 4; i < gv.Stammdaten.tblTPPerson.Columns.Count; i+=2)
+						for (int i = 4; i < AppGlobals.Stammdaten.tblTPPerson.Columns.Count; i+=2)
 						{
-							foreach (dsStammdaten.tblTPPersonRow r2 in gv.Stammdaten.tblTPPerson)
+							foreach (dsStammdaten.tblTPPersonRow r2 in AppGlobals.Stammdaten.tblTPPerson)
 							{
 								if (!r2.IsNull(i) && Convert.ToString(r2[i]) == r.Bez) 
 								{ 
@@ -193,9 +193,9 @@ namespace LeserPlusManager
 			{
 				for (int i = this.dataGrid1.SelectedItems.Count - 1; i >= 0; i--) {
 					dsStammdaten.tblZeitschema1Row r1 = (dsStammdaten.tblZeitschema1Row)((DataRowView)this.dataGrid1.SelectedItems[i]).Row;
-					foreach (dsStammdaten.tblTPPersonRow r2 in gv.Stammdaten.tblTPPerson)
+					foreach (dsStammdaten.tblTPPersonRow r2 in AppGlobals.Stammdaten.tblTPPerson)
 					{
-						for (int j = 4; j < gv.Stammdaten.tblTPPerson.Columns.Count; j += 2)
+						for (int j = 4; j < AppGlobals.Stammdaten.tblTPPerson.Columns.Count; j += 2)
 						{
 							// Every person entry that uses the deleted schema is cleared for every
 							// reader.
@@ -209,7 +209,7 @@ namespace LeserPlusManager
 								{
 									// Reader index comes from the column pair, so columns 8 and 9
 									// map to reader (8-4)/2 = 2.
-									dsStammdaten.tblLeserRow r3 =  gv.Stammdaten.tblLeser[(j - 4) / 2];
+									dsStammdaten.tblLeserRow r3 =  AppGlobals.Stammdaten.tblLeser[(j - 4) / 2];
 									if (r3.AnzTPGesetzt > 0) 
 									{ 
 										r3.AnzTPGesetzt--;
@@ -238,9 +238,9 @@ namespace LeserPlusManager
 		private void CommandBinding_NewExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
 			// The licence caps the number of schemas; the count includes the fixed rows.
-			if (gv.Stammdaten.tblZeitschema1.Rows.Count >= gv.Licence.AnzZeitschemas)
+			if (AppGlobals.Stammdaten.tblZeitschema1.Rows.Count >= AppGlobals.Licence.AnzZeitschemas)
 			{ 
-				MessageBox.Show(LangStr.ILGM + gv.Licence.AnzZeitschemas.ToString() + LangStr.LB_ZS, 
+				MessageBox.Show(LangStr.ILGM + AppGlobals.Licence.AnzZeitschemas.ToString() + LangStr.LB_ZS, 
 					string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}
@@ -255,15 +255,15 @@ namespace LeserPlusManager
 				// names must be unique.
 				do 
 				{
-					i = gv.Rnd.Next(System.UInt16.MaxValue);
+					i = AppGlobals.Rnd.Next(System.UInt16.MaxValue);
 					s = "Zeitschema_" + i.ToString("X4");
-					r1 = gv.Stammdaten.tblZeitschema1.FirstOrDefault(x => x.Bez == s);
+					r1 = AppGlobals.Stammdaten.tblZeitschema1.FirstOrDefault(x => x.Bez == s);
 				}
 				while (r1 != null);
 
 				eZSTyp t = frm.rbNurZeitfenster.IsChecked.GetValueOrDefault() ? eZSTyp.NurZeitfenster : eZSTyp.DatumUndZeitfenster;
 				byte zsTyp = (byte)t;
-				r1 = gv.Stammdaten.tblZeitschema1.AddtblZeitschema1Row(s, zsTyp, (byte)eZSSonderFunktion.Keine);
+				r1 = AppGlobals.Stammdaten.tblZeitschema1.AddtblZeitschema1Row(s, zsTyp, (byte)eZSSonderFunktion.Keine);
 				r1.AcceptChanges();
 
 				// A time-window-only schema gets 4 windows; a date schema gets 2 windows plus 2
@@ -271,7 +271,7 @@ namespace LeserPlusManager
 				int j = t == eZSTyp.NurZeitfenster ? 4 : 2;
 				for (int k = 0; k < j; k++)
 				{
-					dsStammdaten.tblZeitschema2Row r2 = gv.Stammdaten.tblZeitschema2.AddtblZeitschema2Row(r1, 0, 0, 23, 59, true, true, true, true, true, true, true);
+					dsStammdaten.tblZeitschema2Row r2 = AppGlobals.Stammdaten.tblZeitschema2.AddtblZeitschema2Row(r1, 0, 0, 23, 59, true, true, true, true, true, true, true);
 					r2.AcceptChanges();
 				}
 
@@ -281,7 +281,7 @@ namespace LeserPlusManager
 					{
 						// Default date range is day 1, month 1, year ID 10 through day 31, month
 						// 12, year ID 31.
-						dsStammdaten.tblZeitschema3Row r3 = gv.Stammdaten.tblZeitschema3.AddtblZeitschema3Row(r1, 1, 1, 10, 31, 12, 31);
+						dsStammdaten.tblZeitschema3Row r3 = AppGlobals.Stammdaten.tblZeitschema3.AddtblZeitschema3Row(r1, 1, 1, 10, 31, 12, 31);
 						r3.AcceptChanges();
 					}
 				}
@@ -362,7 +362,7 @@ namespace LeserPlusManager
 			// Leaving the page saves the master data in the background; becoming visible does
 			// nothing.
 			if ((bool)e.NewValue) { return; }
-			gf.SaveSD_BGTask();
+			AppHelpers.SaveSD_BGTask();
 		}
 
 		private void dataGrid1_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
@@ -382,10 +382,10 @@ namespace LeserPlusManager
 		private void UpdateLeserUpdateHacken(string pZeitschema)
 		{
 			int j = 0;
-			for (int i = 4; i < gv.Stammdaten.tblTPPerson.Columns.Count; )
+			for (int i = 4; i < AppGlobals.Stammdaten.tblTPPerson.Columns.Count; )
 			{
 				bool b = false;
-				foreach (dsStammdaten.tblTPPersonRow r in gv.Stammdaten.tblTPPerson)
+				foreach (dsStammdaten.tblTPPersonRow r in AppGlobals.Stammdaten.tblTPPerson)
 				{
 					// Both the schema name and the active flag must be non-null before they are
 					// compared.
@@ -394,7 +394,7 @@ namespace LeserPlusManager
 
 				if (b) 
 				{ 
-					dsStammdaten.tblLeserRow r2 = gv.Stammdaten.tblLeser[j];
+					dsStammdaten.tblLeserRow r2 = AppGlobals.Stammdaten.tblLeser[j];
 					r2.Update = true;
 					r2.AcceptChanges();
 				}
@@ -509,7 +509,7 @@ namespace LeserPlusManager
 				}
 				catch (Exception me)
 				{
-					gf.ShowExc(me);
+					AppHelpers.ShowExc(me);
 				}
 			}
     	}

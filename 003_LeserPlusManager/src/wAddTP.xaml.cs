@@ -25,13 +25,13 @@ namespace LeserPlusManager
             InitializeComponent();
 
             _cvs.Filter += new FilterEventHandler(_cvs_Filter);
-            _cvs.Source = gv.Stammdaten.tblPersonen.Rows;
+            _cvs.Source = AppGlobals.Stammdaten.tblPersonen.Rows;
             this.cmbPersonen.ItemsSource = _cvs.View;
             this.Owner = App.Current.MainWindow;
-            this.cmbTP.ItemsSource = gv.Stammdaten.tblTPPerson;
+            this.cmbTP.ItemsSource = AppGlobals.Stammdaten.tblTPPerson;
             if (_LastSV != null)
                 this.cmbTP.SelectedValue = _LastSV;
-            else if (gv.Stammdaten.tblTPPerson.Rows.Count > 0)
+            else if (AppGlobals.Stammdaten.tblTPPerson.Rows.Count > 0)
                 this.cmbTP.SelectedIndex = 0;
             this.cbCopyRights.IsChecked = _Copy;
         }

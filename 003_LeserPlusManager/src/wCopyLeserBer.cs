@@ -12,7 +12,7 @@ namespace LeserPlusManager
         /// One view serves both combos; IsSynchronizedWithCurrentItem is off in the XAML so picking
         /// in one does not move the other.
         /// </summary>
-        private System.Data.DataView _DV = new System.Data.DataView(gv.Stammdaten.tblLeser);
+        private System.Data.DataView _DV = new System.Data.DataView(AppGlobals.Stammdaten.tblLeser);
 
         public wCopyLeserBer()
         {
@@ -45,14 +45,14 @@ namespace LeserPlusManager
                     // If anything selected to copy
                     if (this.cbCopyConfig.IsChecked == true || this.cbCopyTPBer.IsChecked == true)
                     {
-                        CodaBib.dsStammdaten.tblLeserRow rVon = gv.Stammdaten.tblLeser.FindByID((int)this.cmbVon.SelectedValue); // Source row (old)
-                        CodaBib.dsStammdaten.tblLeserRow rIn = gv.Stammdaten.tblLeser.FindByID((int)this.cmbIn.SelectedValue); // Destination row (in)
-                        // Route and Tlr are separate groupings of the reader types: SATTLER250_320
+                        CodaBib.dsStammdaten.tblLeserRow rVon = AppGlobals.Stammdaten.tblLeser.FindByID((int)this.cmbVon.SelectedValue); // Source row (old)
+                        CodaBib.dsStammdaten.tblLeserRow rIn = AppGlobals.Stammdaten.tblLeser.FindByID((int)this.cmbIn.SelectedValue); // Destination row (in)
+                        // Route and Tlr are separate groupings of the reader types: Leser8J_DT
                         // belongs to both, so a pair can match on one check and fail the other.
-                        bool bVonIsRoute = (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER260_320)) || (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250_320));
-                        bool bInIsRoute = (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER260_320)) || (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250_320));
-                        bool bVonIsTlr = (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250)) || (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250_320));
-                        bool bInIsTlr = (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250)) || (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.SATTLER250_320));
+                        bool bVonIsRoute = (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8JA)) || (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
+                        bool bInIsRoute = (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8JA)) || (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
+                        bool bVonIsTlr = (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_ZF)) || (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
+                        bool bInIsTlr = (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_ZF)) || (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
 
                         // Both type checks run before any data is touched, so a mismatch never
                         // leaves a half-copied state.
@@ -64,7 +64,7 @@ namespace LeserPlusManager
                         {
                             // Calibration lives per transponder person in columns named by each
                             // reader, so every person row is rewritten, not just the reader row.
-                            foreach (CodaBib.dsStammdaten.tblTPPersonRow r in gv.Stammdaten.tblTPPerson)
+                            foreach (CodaBib.dsStammdaten.tblTPPersonRow r in AppGlobals.Stammdaten.tblTPPerson)
                             {
                                 r[rIn.ColZS_Tbl] = r[rVon.ColZS_Tbl];
                                 r[rIn.ColA_Tbl] = r[rVon.ColA_Tbl];
@@ -120,7 +120,7 @@ namespace LeserPlusManager
                     }
                 }
             }
-            catch (Exception ex) { gf.ShowExc(ex); }
+            catch (Exception ex) { AppHelpers.ShowExc(ex); }
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace LeserPlusManager
             lblLizenzAnforderung.Content = LangStr.DM5;
             lblLizenzAnforderung.Foreground = Brushes.Red;
 
-            DateTime lv60Days = gv.Stammdaten.tblOptions[0].CreationDate.Date.AddDays(60);
+            DateTime lv60Days = AppGlobals.Stammdaten.tblOptions[0].CreationDate.Date.AddDays(60);
             if (DateTime.Now.Date > lv60Days.Date)
             {
                 lblVerblTage.Content = LangStr.Liz1;
@@ -29,10 +29,10 @@ namespace LeserPlusManager
             }
 
             #region LicenceRequest laden
-            if (File.Exists(gc.LicRequestDat) == true)
+            if (File.Exists(AppPaths.LicRequestDat) == true)
             {
                 object lvO = null;
-                if (CodaBib.gf.LoadSerObj(gc.LicRequestDat, ref lvO, false, false) == true)
+                if (CodaBib.GeneralFunctions.LoadSerObj(AppPaths.LicRequestDat, ref lvO, false, false) == true)
                 {
                     try
                     {
@@ -66,10 +66,10 @@ namespace LeserPlusManager
             #endregion Lizenz anfordern
 
             #region LicenceRequest laden
-            if (File.Exists(gc.LicRequestDat) == true)
+            if (File.Exists(AppPaths.LicRequestDat) == true)
             {
                 object lvO = null;
-                if (CodaBib.gf.LoadSerObj(gc.LicRequestDat, ref lvO, false, false) == true)
+                if (CodaBib.GeneralFunctions.LoadSerObj(AppPaths.LicRequestDat, ref lvO, false, false) == true)
                 {
                     try
                     {

@@ -133,7 +133,7 @@ namespace LeserPlusManager
                     }));
                 }
             }
-            catch (Exception ex) { gf.ShowExc(ex); }
+            catch (Exception ex) { AppHelpers.ShowExc(ex); }
             finally { _Task = null; }
         }
 
@@ -178,7 +178,7 @@ namespace LeserPlusManager
                     Application.Current.Dispatcher.Invoke((Action)(() => new wVorgangErfolgreich(2).ShowDialog()));
                 }
             }
-            catch (Exception ex) { gf.ShowExc(ex); }
+            catch (Exception ex) { AppHelpers.ShowExc(ex); }
             finally { _Task = null; }
         }
 
@@ -222,7 +222,7 @@ namespace LeserPlusManager
         private void Window_Closed(object sender, EventArgs e)
         {
             // Runs after every close, whether or not anything was saved.
-            gf.SaveSD_BGTask();
+            AppHelpers.SaveSD_BGTask();
         }
 
         private void cmbSekMin_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -17,9 +17,9 @@ namespace LeserPlusManager
         /// both views share tblTPPerson and differ only by filter.
         /// </summary>
         private dsStammdaten.tblLeserRow _LeserRow;
-        private DataView _DV1 = new DataView(gv.Stammdaten.tblTPPerson);
-        private DataView _DV2 = new DataView(gv.Stammdaten.tblTPPerson);
-        private DataView _DVZS = new DataView(gv.Stammdaten.tblZeitschema1);
+        private DataView _DV1 = new DataView(AppGlobals.Stammdaten.tblTPPerson);
+        private DataView _DV2 = new DataView(AppGlobals.Stammdaten.tblTPPerson);
+        private DataView _DVZS = new DataView(AppGlobals.Stammdaten.tblZeitschema1);
         private int _TPPersonC1;
         private int _TPPersonC2;
 
@@ -117,8 +117,8 @@ namespace LeserPlusManager
                         if (_LeserRow.AnzTPGesetzt >= _LeserRow.AnzTPMax)
                             throw new Exception(LangStr.LTBE1);
                         var TPP = (dsStammdaten.tblTPPersonRow)((DataRowView)dataGrid1.SelectedItems[i]).Row;
-                        // Stores the chosen time scheme ID; if nothing is selected the value is
-                        // null.
+                        // Stores the chosen time scheme's name, as everywhere else; if nothing is
+                        // selected the value is null.
                         TPP[_TPPersonC1] = comboBox1.SelectedValue;
                         TPP[_TPPersonC2] = true;
                         TPP.AcceptChanges();
@@ -131,7 +131,7 @@ namespace LeserPlusManager
             }
             catch (Exception exc)
             {
-                gf.ShowExc(exc);
+                AppHelpers.ShowExc(exc);
             }
             finally
             {

@@ -12,10 +12,10 @@ namespace LeserPlusManager
             this.InitializeComponent();
             this.Owner = Application.Current.MainWindow;
 
-            lblKundenNr.Content = gv.Licence.KundenNr;
-            lblRechnungsNr.Content = gv.Licence.RechnungsNr;
+            lblKundenNr.Content = AppGlobals.Licence.KundenNr;
+            lblRechnungsNr.Content = AppGlobals.Licence.RechnungsNr;
 
-            eLizenzArt lvArt = gv.Licence.Version >= 3 && gv.Licence.HatDongle == false ? gv.Licence.LizenzArt : CodaBib.gf.WelcheLizenzArt(gv.Licence);    // ältere Lizenz-Dateien haben diesen Eintrag nicht
+            eLizenzArt lvArt = AppGlobals.Licence.Version >= 3 && AppGlobals.Licence.HatDongle == false ? AppGlobals.Licence.LizenzArt : CodaBib.GeneralFunctions.WelcheLizenzArt(AppGlobals.Licence);    // ältere Lizenz-Dateien haben diesen Eintrag nicht
             switch (lvArt)
             {
                 case eLizenzArt.Standard:
@@ -31,13 +31,13 @@ namespace LeserPlusManager
                     lblArt.Content = LangStr.Sonderfall;
                     break;
             }
-            lblAblaufDatum.Content = gv.Licence.AblaufDatum == DateTime.MaxValue ? LangStr.Unbegrenzt : gv.Licence.AblaufDatum.ToString("dd.MM.yyyy");
-            if (gv.Licence.LicStr != null)
+            lblAblaufDatum.Content = AppGlobals.Licence.AblaufDatum == DateTime.MaxValue ? LangStr.Unbegrenzt : AppGlobals.Licence.AblaufDatum.ToString("dd.MM.yyyy");
+            if (AppGlobals.Licence.LicStr != null)
             {
-                if (gv.Licence.LicStr == LangStr.Demo)
+                if (AppGlobals.Licence.LicStr == LangStr.Demo)
                     lblAblaufDatum.Content = LangStr.Demo;
-                if (gv.Licence.LicStr == LangStr.Demo || gv.Licence.LicStr == LangStr.Dongle)
-                    lblTyp.Content = gv.Licence.LicStr;
+                if (AppGlobals.Licence.LicStr == LangStr.Demo || AppGlobals.Licence.LicStr == LangStr.Dongle)
+                    lblTyp.Content = AppGlobals.Licence.LicStr;
                 else
                     lblTyp.Content = LangStr.Datei;
             }
@@ -47,13 +47,13 @@ namespace LeserPlusManager
                 lblAblaufDatum.Content = LangStr.Demo;
             }
 
-            lblAnzLeser.Content = gv.Licence.AnzLeser == UInt16.MaxValue ? LangStr.Unbegrenzt : gv.Licence.AnzLeser.ToString();
-            lblAnzLeserGateways.Content = gv.Licence.AnzLeserGateways == Byte.MaxValue ? LangStr.Unbegrenzt : gv.Licence.AnzLeserGateways.ToString();
-            lblAnzLeserGlztOnline.Content = gv.Licence.AnzLeserGleichzeitigOnline == UInt16.MaxValue ? LangStr.Unbegrenzt : gv.Licence.AnzLeserGleichzeitigOnline.ToString();
-            lblAnzPersonen.Content = gv.Licence.AnzPersonen == UInt32.MaxValue ? LangStr.Unbegrenzt : gv.Licence.AnzPersonen.ToString();
-            lblAnzTP.Content = gv.Licence.AnzTP == UInt32.MaxValue ? LangStr.Unbegrenzt : gv.Licence.AnzTP.ToString();
-            lblAnzZS.Content = gv.Licence.AnzZeitschemas == UInt16.MaxValue ? LangStr.Unbegrenzt : gv.Licence.AnzZeitschemas.ToString();
-            lblEventsHolen.Content = gv.Licence.EreignisseHolenMoeglich == true ? LangStr.Ja : LangStr.Nein;
+            lblAnzLeser.Content = AppGlobals.Licence.AnzLeser == UInt16.MaxValue ? LangStr.Unbegrenzt : AppGlobals.Licence.AnzLeser.ToString();
+            lblAnzLeserGateways.Content = AppGlobals.Licence.AnzLeserGateways == Byte.MaxValue ? LangStr.Unbegrenzt : AppGlobals.Licence.AnzLeserGateways.ToString();
+            lblAnzLeserGlztOnline.Content = AppGlobals.Licence.AnzLeserGleichzeitigOnline == UInt16.MaxValue ? LangStr.Unbegrenzt : AppGlobals.Licence.AnzLeserGleichzeitigOnline.ToString();
+            lblAnzPersonen.Content = AppGlobals.Licence.AnzPersonen == UInt32.MaxValue ? LangStr.Unbegrenzt : AppGlobals.Licence.AnzPersonen.ToString();
+            lblAnzTP.Content = AppGlobals.Licence.AnzTP == UInt32.MaxValue ? LangStr.Unbegrenzt : AppGlobals.Licence.AnzTP.ToString();
+            lblAnzZS.Content = AppGlobals.Licence.AnzZeitschemas == UInt16.MaxValue ? LangStr.Unbegrenzt : AppGlobals.Licence.AnzZeitschemas.ToString();
+            lblEventsHolen.Content = AppGlobals.Licence.EreignisseHolenMoeglich == true ? LangStr.Ja : LangStr.Nein;
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)

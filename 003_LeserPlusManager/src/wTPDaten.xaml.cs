@@ -49,7 +49,7 @@ namespace LeserPlusManager
             {
                 dsStammdaten.tblTPPersonRow lvRow;
                 string lvT = pLine.Substring(2, 10);
-                lvRow = gv.Stammdaten.tblTPPerson.FirstOrDefault(x => x.TPNr == lvT);
+                lvRow = AppGlobals.Stammdaten.tblTPPerson.FirstOrDefault(x => x.TPNr == lvT);
                 if (lvRow != null)
                 {
                     if (lvRow.IsNameNull() == false)
@@ -123,7 +123,7 @@ namespace LeserPlusManager
             }
             catch (Exception exc)
             {
-                gf.ShowExc(exc);
+                AppHelpers.ShowExc(exc);
             }
         }
         private void btnWrite_Click(object sender, RoutedEventArgs e)

@@ -18,7 +18,7 @@ namespace LeserPlusManager
         {
             this.InitializeComponent();
             this.Owner = Application.Current.MainWindow;
-            lblIhreVersion.Content = CodaBib.gf.AssemblyVersion;
+            lblIhreVersion.Content = CodaBib.GeneralFunctions.AssemblyVersion;
         }
 
         private void btnUpdate_Click(object sender, RoutedEventArgs e)
@@ -50,7 +50,7 @@ namespace LeserPlusManager
                     lblCurrVersion.Foreground = Brushes.Black;
                 }));
 
-                if (CodaBib.gf.IsNewVersionHigher(lvLS[0]) == true)
+                if (CodaBib.GeneralFunctions.IsNewVersionHigher(lvLS[0]) == true)
                 {
                     _64BitPfad = lvLS[1];
                     _32BitPfad = lvLS[2];

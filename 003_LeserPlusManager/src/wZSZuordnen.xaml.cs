@@ -21,7 +21,7 @@ namespace LeserPlusManager
             this.Owner = Application.Current.MainWindow;
             _NotwTyp = pNotwTyp;
             _cvs.Filter += new FilterEventHandler(_cvs_Filter);
-            _cvs.Source = gv.Stammdaten.tblZeitschema1.Rows;
+            _cvs.Source = AppGlobals.Stammdaten.tblZeitschema1.Rows;
             comboBox1.ItemsSource = _cvs.View;
         }
         private void _cvs_Filter(object sender, FilterEventArgs e)

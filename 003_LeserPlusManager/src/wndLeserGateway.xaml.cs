@@ -168,11 +168,11 @@ namespace LeserPlusManager
                 // would match itself.
                 if (_Row.RowState == DataRowState.Detached)
                 {
-                    var res = gv.Stammdaten.tblLG.FirstOrDefault(x => x.Bez == _Row.Bez);
+                    var res = AppGlobals.Stammdaten.tblLG.FirstOrDefault(x => x.Bez == _Row.Bez);
                     if (res != null)
                         throw new Exception(LangStr.LGC16);
 
-                    res = gv.Stammdaten.tblLG.FirstOrDefault(x => x.IP == _Row.IP);
+                    res = AppGlobals.Stammdaten.tblLG.FirstOrDefault(x => x.IP == _Row.IP);
                     if (res != null)
                         throw new Exception(LangStr.LGC17);
                 }
@@ -186,7 +186,7 @@ namespace LeserPlusManager
             }
             catch (Exception exc)
             {
-                gf.ShowExc(exc);
+                AppHelpers.ShowExc(exc);
             }
         }
 
