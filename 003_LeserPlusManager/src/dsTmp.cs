@@ -16,7 +16,7 @@ namespace LeserPlusManager
         {
             public tblStdMinDataTable() : base("tblStdMin")
             {
-                PrimaryKey = new DataColumn[] { Col("ID", typeof(byte)) };
+                Col("ID", typeof(byte));
                 Col("Bez", typeof(string));
             }
             protected tblStdMinDataTable(SerializationInfo info, StreamingContext context) : base(info, context) { }

@@ -28,6 +28,9 @@ namespace LeserPlusManager
         private string _SerienNr = null;
         private string _CT = string.Empty;
         private ManualResetEventSlim _MRE_SaveTP_ZSFinished = new ManualResetEventSlim();
+        private bool _EreignisseHolen = false;   // ein Holen von Ereignissen läuft (in AppGlobals.BGJobRuns gezählt)
+        private bool _AllesLesen = false;        // "Alle Daten lesen" läuft: nach LoadTP_ZS noch die Parameter lesen
+        private wTerminal _Terminal = null;
 
         public ISCLeserCOM _LC = null;
         public ManualResetEventSlim _MRE_LoadCfgFinished = new ManualResetEventSlim();
@@ -46,8 +49,21 @@ namespace LeserPlusManager
             txtRelaisDP.Text = LangStr.RelaisDP;
             txtTasterDP.Text = LangStr.TasterStatusDP;
             btnMenu.Content = LangStr.MenuPPP;
+            mnuVerbinden.Header = LangStr.UCLM1;
+            mnuTrennen.Header = LangStr.UCLM2;
+            mnuEntfernen.Header = LangStr.UCLM3;
+            mnuLeserHinzufuegen.Header = LangStr.UCLM4;
+            mnuTPHinzufuegen.Header = LangStr.UCLM5;
+            mnuTPAuto.Header = LangStr.UCLM6;
+            mnuGeheZuTP.Header = LangStr.UCLM7;
             mnuFetchLastEvents.Header = LangStr.UCLM8;
+            mnuEventsDT.Header = LangStr.UCLM9;
+            mnuAlleEvents.Header = LangStr.UCLM10;
+            mnuReadAllData.Header = LangStr.UCLM11;
             mnuWriteAllData.Header = LangStr.UCLM12;
+            mnuTerminal.Header = LangStr.UCLM13;
+            mnuParameter.Header = LangStr.UCLM14;
+            mnuTPDaten.Header = LangStr.UCLM15;
             try { bdRahmen.BorderBrush = (Brush)new BrushConverter().ConvertFromString(_LGRow.Farbe); }
             catch { }
             Verbinden();
@@ -162,6 +178,208 @@ namespace LeserPlusManager
         }
         #endregion
 
+        #region Menü
+        private bool Verbunden { get { return _LC != null && _SerienNr != null; } }
+
+        /// <summary>Entries that need the reader's database row or a connection are disabled without them.</summary>
+        private void cmMenu_Opened(object sender, RoutedEventArgs e)
+        {
+            bool lvDB = Verbunden && _LeserRow != null;
+            dsStammdaten.tblTPPersonRow lvTP = AppGlobals.Stammdaten.tblTPPerson.FirstOrDefault(x => x.TPNr == _CT);
+            mnuTrennen.IsEnabled = _LC != null;
+            mnuLeserHinzufuegen.IsEnabled = Verbunden && _LeserRow == null;
+            mnuTPHinzufuegen.IsEnabled = Verbunden && _CT != string.Empty && lvTP == null;
+            mnuTPAuto.IsEnabled = Verbunden;
+            mnuGeheZuTP.IsEnabled = lvTP != null;
+            mnuFetchLastEvents.IsEnabled = mnuEventsDT.IsEnabled = mnuAlleEvents.IsEnabled = mnuTerminal.IsEnabled = Verbunden;
+            mnuReadAllData.IsEnabled = mnuWriteAllData.IsEnabled = mnuTPDaten.IsEnabled = lvDB;
+            mnuParameter.IsEnabled = lvDB && !IstJLeser;
+        }
+
+        /// <summary>A long operation of this reader begins (BGStart) or ends (BGEnde); counted in AppGlobals.BGJobRuns.</summary>
+        private void BGStart()
+        {
+            UI(() => AppGlobals.BGJobRuns.BGJob_Inc());
+        }
+
+        private void BGEnde()
+        {
+            UI(() => AppGlobals.BGJobRuns.BGJob_Dec());
+        }
+
+        /// <summary>Starts fetching events (HoleLetzte/DT/Alle): counted until EventsReadFinished or ErrOccurred.</summary>
+        private void HoleEreignisse(Action<ISCLeserCOM> pHole)
+        {
+            _ErrOccured = null;
+            _EreignisseHolen = true;
+            BGStart();
+            try { pHole(_LC); }
+            catch { EreignisseEnde(); ZeigeStatus(LangStr.UCL29); }
+        }
+
+        private void EreignisseEnde()
+        {
+            if (!_EreignisseHolen) return;
+            _EreignisseHolen = false;
+            BGEnde();
+        }
+
+        private void mnuVerbinden_Click(object sender, RoutedEventArgs e)
+        {
+            StopChannelComm();
+            _SerienNr = null;
+            _CT = string.Empty;
+            ZeigeDaten();
+            Verbinden();
+        }
+
+        private void mnuTrennen_Click(object sender, RoutedEventArgs e)
+        {
+            StopChannelComm();
+        }
+
+        private void mnuEntfernen_Click(object sender, RoutedEventArgs e)
+        {
+            ((pgOnline)((MainWindow)Application.Current.MainWindow).frmOnline.Content).RemoveSingleReader(this, _CPRow);
+            AppHelpers.SaveSD_BGTask();
+        }
+
+        /// <summary>The connected reader into the database, as Import does it: its row, its config row and its column pair in tblTPPerson.</summary>
+        private void mnuLeserHinzufuegen_Click(object sender, RoutedEventArgs e)
+        {
+            dsStammdaten lvSD = AppGlobals.Stammdaten;
+            if (lvSD.tblLeser.Count >= AppGlobals.Licence.AnzLeser)
+            {
+                MessageBox.Show(LangStr.ILGM + AppGlobals.Licence.AnzLeser + LangStr.LB_Leser, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+            lock (lvSD)
+            {
+                dsStammdaten.tblLeserRow lvNR = lvSD.tblLeser.NewtblLeserRow();
+                lvNR.Bez = _LGRow.Bez + " " + _CPRow.CP;
+                lvNR.SerienNr = _SerienNr;
+                lvNR.Typ = (int)_LeserTyp;
+                // Transponder-Plätze wie die Erkennung im Gateway; J-Leser melden sie mit ihren Parametern (LoadCfgFinishedJ)
+                lvNR.AnzTPMax = (_LeserTyp == eLeserTyp.LeserF) ? 100 : (_LeserTyp == eLeserTyp.LeserA) ? 500 : IstJLeser ? 0 : 1000;
+                lvNR.Update = false;
+                lvSD.tblLeser.AddtblLeserRow(lvNR);
+                if (IstJLeser)
+                {
+                    dsStammdaten.tblLeserCfgJRow lvCfg = lvSD.tblLeserCfgJ.NewtblLeserCfgJRow();
+                    lvCfg.ID = lvNR.ID;
+                    lvSD.tblLeserCfgJ.AddtblLeserCfgJRow(lvCfg);
+                }
+                else
+                {
+                    dsStammdaten.tblLeserCfg7Row lvCfg = lvSD.tblLeserCfg7.NewtblLeserCfg7Row();
+                    lvCfg.ID = lvNR.ID;
+                    lvSD.tblLeserCfg7.AddtblLeserCfg7Row(lvCfg);
+                }
+                string lvColName = lvNR.ID.ToString() + "_";
+                lvSD.tblTPPerson.Columns.Add(lvColName + "z", typeof(string));
+                lvNR.ColZS_Tbl = lvSD.tblTPPerson.Columns[lvSD.tblTPPerson.Columns.Count - 1];
+                lvSD.tblTPPerson.Columns.Add(lvColName + "a", typeof(bool));
+                lvNR.ColA_Tbl = lvSD.tblTPPerson.Columns[lvSD.tblTPPerson.Columns.Count - 1];
+                lvSD.AcceptChanges();
+                lvNR.ucLeserRef = this;
+                _LeserRow = lvNR;
+            }
+            AppHelpers.SaveSD_BGTask();
+            ApplicationCommands.CorrectionList.Execute(_LeserRow, (IInputElement)((MainWindow)Application.Current.MainWindow).frmTransponder.Content);
+            ZeigeDaten();
+            try { _LC.LoadCfg(); }      // the config row gets the reader's own values
+            catch { ZeigeStatus(LangStr.UCL29); }
+        }
+
+        private void mnuTPHinzufuegen_Click(object sender, RoutedEventArgs e)
+        {
+            if (AppHelpers.TPHinzufuegen(_CT, true) != null)
+                ZeigeDaten();
+        }
+
+        private void mnuGeheZuTP_Click(object sender, RoutedEventArgs e)
+        {
+            AppGlobals.TPToSelect = AppGlobals.Stammdaten.tblTPPerson.FirstOrDefault(x => x.TPNr == _CT);
+            NavigationCommands.GoToPage.Execute("TP", this);
+        }
+
+        private bool EreignisseErlaubt()
+        {
+            if (!AppGlobals.Licence.EreignisseHolenMoeglich)
+            {
+                MessageBox.Show(LangStr.OM2, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return false;
+            }
+            return true;
+        }
+
+        private void mnuEventsDT_Click(object sender, RoutedEventArgs e)
+        {
+            if (!EreignisseErlaubt() || _LC == null)
+                return;
+            wVonBis lvW = new wVonBis();
+            if (lvW.ShowDialog() != true)
+                return;
+            if (MessageBox.Show(LangStr.UCL6 + Environment.NewLine + LangStr.UCL7 + Environment.NewLine + LangStr.UCL8 + Environment.NewLine + LangStr.UCL9 + Environment.NewLine + LangStr.UCL10,
+                LangStr.UCLM9, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                return;
+            ZeigeStatus(LangStr.UCL11);
+            HoleEreignisse(lc => lc.HoleEreignisseDT(LeserID, lvW.dpVon.SelectedDate.Value.Date, lvW.dpBis.SelectedDate.Value.Date.AddDays(1).AddTicks(-1)));
+        }
+
+        private void mnuAlleEvents_Click(object sender, RoutedEventArgs e)
+        {
+            if (!EreignisseErlaubt() || _LC == null)
+                return;
+            if (MessageBox.Show(LangStr.UCL6 + Environment.NewLine + LangStr.UCL8 + Environment.NewLine + LangStr.UCL9 + Environment.NewLine + LangStr.UCL10,
+                LangStr.UCLM10, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                return;
+            ZeigeStatus(LangStr.UCL12);
+            HoleEreignisse(lc => lc.HoleAlleEreignisse(LeserID));
+        }
+
+        /// <summary>Transponders and schemas (LoadTP_ZS), then the parameters (LoadCfg).</summary>
+        private void mnuReadAllData_Click(object sender, RoutedEventArgs e)
+        {
+            if (_LC == null || _LeserRow == null)
+                return;
+            if (_LeserRow.Update && MessageBox.Show(LangStr.UCL15 + Environment.NewLine + LangStr.UCL16 + Environment.NewLine + LangStr.UCL17,
+                LangStr.UCLM11, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                return;
+            _ErrOccured = null;
+            _AllesLesen = true;
+            ZeigeStatus(LangStr.UCL18);
+            BGStart();
+            try { _LC.LoadTP_ZS(); }
+            catch { _AllesLesen = false; BGEnde(); ZeigeStatus(LangStr.UCL29); }
+        }
+
+        private void mnuTerminal_Click(object sender, RoutedEventArgs e)
+        {
+            if (_LC == null || _Terminal != null)
+                return;
+            if (MessageBox.Show(LangStr.UCL27, LangStr.UCLM13, MessageBoxButton.OKCancel, MessageBoxImage.Warning) != MessageBoxResult.OK)
+                return;
+            try
+            {
+                _Terminal = new wTerminal(_LC);
+                _Terminal.Closed += (s, a) => _Terminal = null;
+                _Terminal.Show();
+            }
+            catch (Exception ex) { AppHelpers.ShowExc(ex); }
+        }
+
+        private void mnuParameter_Click(object sender, RoutedEventArgs e)
+        {
+            new wLeserCfg(_LeserRow).ShowDialog();
+        }
+
+        private void mnuTPDaten_Click(object sender, RoutedEventArgs e)
+        {
+            new wTPDaten(_LeserRow).ShowDialog();
+        }
+        #endregion
+
         #region Ereignisse
         /// <summary>
         /// Takes events of this reader into pZiel: LeserID, LeserBez and Name filled, events already there
@@ -200,12 +418,12 @@ namespace LeserPlusManager
             }
             if (_LC == null)
                 return;
-            _ErrOccured = null;
             ZeigeStatus(LangStr.UCL5);
-            try { _LC.HoleLetzteEreignisse((_LeserRow != null) ? _LeserRow.ID : 0); }
-            catch { ZeigeStatus(LangStr.UCL29); }
+            HoleEreignisse(lc => lc.HoleLetzteEreignisse(LeserID));
         }
         #endregion
+
+        private int LeserID { get { return (_LeserRow != null) ? _LeserRow.ID : 0; } }
 
         #region Alle Daten schreiben
         private bool IstDatumsLeser { get { return _LeserTyp == eLeserTyp.Leser8JA || _LeserTyp == eLeserTyp.Leser8J_DT; } }
@@ -262,7 +480,7 @@ namespace LeserPlusManager
             }
 
             _ErrOccured = null;
-            AppGlobals.BGJobRuns.BGJob_Inc();
+            BGStart();
             ZeigeStatus(LangStr.UCL20);
             Task.Factory.StartNew(() =>
             {
@@ -301,7 +519,7 @@ namespace LeserPlusManager
                     });
                 }
                 catch (Exception ex) { ZeigeStatus(ex.Message); }
-                finally { UI(() => AppGlobals.BGJobRuns.BGJob_Dec()); }
+                finally { BGEnde(); }
             });
         }
 
@@ -371,6 +589,11 @@ namespace LeserPlusManager
         public void CurrCT(string pCT)
         {
             _CT = pCT;
+            UI(() =>
+            {
+                if (mnuTPAuto.IsChecked && _CT != string.Empty && !AppGlobals.Stammdaten.tblTPPerson.Any(x => x.TPNr == _CT))
+                    AppHelpers.TPHinzufuegen(_CT, false);
+            });
             ZeigeDaten();
         }
 
@@ -398,7 +621,6 @@ namespace LeserPlusManager
                 lock (AppGlobals.Prot)
                     UebernehmeEreignisse(AppGlobals.Prot.tblEvents, lvDT);
                 txtStatus.Text = LangStr.UCL14;
-                AppGlobals.BGJobRuns.BGJob_Inc();
                 Task.Factory.StartNew(() =>
                 {
                     try
@@ -408,7 +630,7 @@ namespace LeserPlusManager
                         ZeigeStatus(LangStr.VEA);
                     }
                     catch (Exception ex) { ZeigeStatus(ex.Message); }
-                    finally { UI(() => AppGlobals.BGJobRuns.BGJob_Dec()); }
+                    finally { EreignisseEnde(); }
                 });
             });
         }
@@ -416,7 +638,16 @@ namespace LeserPlusManager
         public void LoadTP_ZS_Finished(byte[] pDSTP_ZS)
         {
             dsTP_ZS lvDS = (dsTP_ZS)GeneralFunctions.ByteArrToObj(pDSTP_ZS);
-            UI(() => UebernehmeTP_ZS(lvDS));
+            UI(() =>
+            {
+                UebernehmeTP_ZS(lvDS);
+                if (_AllesLesen && _LC != null)
+                {
+                    ZeigeStatus(LangStr.UCL19);
+                    try { _LC.LoadCfg(); }
+                    catch { _AllesLesen = false; BGEnde(); ZeigeStatus(LangStr.UCL29); }
+                }
+            });
         }
 
         /// <summary>
@@ -518,6 +749,7 @@ namespace LeserPlusManager
             }));
             _ErrOccured = null;
             _MRE_LoadCfgFinished.Set();
+            AllesGelesen();
         }
 
         public void LoadCfgFinishedJ(byte pModus, ushort pAnzahlTP, ushort pAnzahlEvents, ushort pSchaltdauer, int pTasterMax, int pTPZS, byte[] pOUTFunc)
@@ -546,6 +778,16 @@ namespace LeserPlusManager
             }));
             _ErrOccured = null;
             _MRE_LoadCfgFinished.Set();
+            AllesGelesen();
+        }
+
+        /// <summary>The last step of "read all data" is done.</summary>
+        private void AllesGelesen()
+        {
+            if (!_AllesLesen) return;
+            _AllesLesen = false;
+            BGEnde();
+            ZeigeStatus(LangStr.VEA);
         }
 
         public void SaveCfgFinished()
@@ -560,6 +802,12 @@ namespace LeserPlusManager
             _MRE_LoadCfgFinished.Set();
             _MRE_SaveCfgFinished.Set();
             _MRE_SaveTP_ZSFinished.Set();
+            EreignisseEnde();                     // write-all ends in its own task
+            if (_AllesLesen)
+            {
+                _AllesLesen = false;
+                BGEnde();
+            }
             ZeigeStatus(Text(pErr));
         }
 
@@ -590,7 +838,9 @@ namespace LeserPlusManager
 
         public void TerminalReceived(string pLine)
         {
-            ZeigeStatus(pLine);
+            wTerminal lvT = _Terminal;
+            if (lvT != null)
+                UI(() => lvT.Zeile(pLine));
         }
         #endregion
     }
