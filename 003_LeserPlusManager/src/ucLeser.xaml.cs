@@ -26,7 +26,6 @@ namespace LeserPlusManager
         private DuplexChannelFactory<ISCLeserCOM> _Factory = null;
         private eLeserTyp _LeserTyp;
         private string _SerienNr = null;
-        private string _CT = string.Empty;
         private ManualResetEventSlim _MRE_SaveTP_ZSFinished = new ManualResetEventSlim();
         private bool _EreignisseHolen = false;   // ein Holen von Ereignissen läuft (in AppGlobals.BGJobRuns gezählt)
         private bool _AllesLesen = false;        // "Alle Daten lesen" läuft: nach LoadTP_ZS noch die Parameter lesen
@@ -36,6 +35,7 @@ namespace LeserPlusManager
         public ManualResetEventSlim _MRE_LoadCfgFinished = new ManualResetEventSlim();
         public ManualResetEventSlim _MRE_SaveCfgFinished = new ManualResetEventSlim();
         public string _ErrOccured = null;        // Fehler des letzten Vorgangs (LGE.. = LangStr-Schlüssel), null = keiner
+        public string _CT = string.Empty;        // Transponder im Feld, "" = keiner
 
         public ucLeser(dsStammdaten.tblLGRow pLGRow, dsStammdaten.tblLG_CPRow pCPRow)
         {

@@ -41,6 +41,7 @@ namespace LeserPlusManager
                 lblUhrzeit.Content = lvNow.ToString("f");
                 _LastMinute = lvNow.Minute;
             }
+            HandleCT("CT" + _UCLeser._CT);     // the transponder in the field, as the reader answers CT
         }
 
         private void HandleCT(string pLine)
