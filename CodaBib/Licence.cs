@@ -38,7 +38,6 @@ namespace CodaBib
     public string Rechnername;
     public string Benutzer;
     public string Betriebssystem;
-    public DateTime Erstellt;
     public DateTime Uebermittelt = DateTime.MinValue;
 
     /// <summary>Fills what identifies this machine; needs no input from the user.</summary>
@@ -47,7 +46,6 @@ namespace CodaBib
       try { Rechnername = Environment.MachineName; } catch { Rechnername = null; }
       Benutzer = Environment.UserName;
       Betriebssystem = Environment.OSVersion.VersionString;
-      Erstellt = DateTime.Now;
     }
   }
 

@@ -577,7 +577,7 @@ namespace LeserPlusManager
             _SerienNr = pSerienNr;
             UI(() =>
             {
-                _LeserRow = AppGlobals.Stammdaten.tblLeser.FirstOrDefault(x => x.RowState != DataRowState.Deleted && x.SerienNr == pSerienNr);
+                _LeserRow = AppGlobals.Stammdaten.tblLeser.FirstOrDefault(x => x.SerienNr == pSerienNr);
                 if (_LeserRow != null)
                     _LeserRow.ucLeserRef = this;
                 txtTaster.Visibility = txtTasterDP.Visibility = pSupportStatus ? Visibility.Visible : Visibility.Collapsed;
