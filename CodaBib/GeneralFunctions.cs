@@ -55,11 +55,13 @@ namespace CodaBib
       for (int i = 0; i < 4; i++)
         pSD.tblZeitschema2.AddtblZeitschema2Row(lvZS, 0, 0, 23, 59, true, true, true, true, true, true, true);
 
+      // -2: from 1 January of this year, 7 years on (a reader takes at most 7 years per range)
+      byte lvJahr = (byte)(DateTime.Now.Year - 2000);
       lvZS = pSD.tblZeitschema1.AddtblZeitschema1Row("Vollzugriff Datum", (byte)eZSTyp.DatumUndZeitfenster, (byte)eZSSonderFunktion.Keine);
       for (int i = 0; i < 2; i++)
       {
         pSD.tblZeitschema2.AddtblZeitschema2Row(lvZS, 0, 0, 23, 59, true, true, true, true, true, true, true);
-        pSD.tblZeitschema3.AddtblZeitschema3Row(lvZS, 1, 1, 10, 31, 12, 31);
+        pSD.tblZeitschema3.AddtblZeitschema3Row(lvZS, 1, 1, lvJahr, 31, 12, (byte)(lvJahr + 7));
       }
     }
 

@@ -142,7 +142,11 @@ namespace LeserPlusManager
                 AppGlobals.Prot = (dsProt)lvO;
             }
             else
+            {
                 AppGlobals.Prot = new dsProt();
+                try { GeneralFunctions.SaveSerObj(AppPaths.ProtDat, AppGlobals.Prot, true, false); }   // a backup right away holds it too
+                catch (Exception ex) { AppHelpers.ShowExc(ex); }
+            }
             return true;
         }
 
@@ -158,6 +162,11 @@ namespace LeserPlusManager
                 if (new wDemo().ShowDialog() != true)
                     return false;
                 DateTime lvEnde = AppGlobals.Stammdaten.tblOptions[0].CreationDate.Date.AddDays(61).AddTicks(-1);
+                if (lvEnde < DateTime.Now)      // also when the dialog was left through "Lizenz anfordern"
+                {
+                    MessageBox.Show(LangStr.Liz1, LangStr.DM9, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return false;
+                }
                 lvLic = new Licence
                 {
                     LicStr = LangStr.Demo, AblaufDatum = lvEnde, EreignisseHolenMoeglich = true,

@@ -29,6 +29,8 @@ namespace LeserPlusManager
         private ManualResetEventSlim _MRE_SaveTP_ZSFinished = new ManualResetEventSlim();
         private bool _EreignisseHolen = false;   // ein Holen von Ereignissen läuft (in AppGlobals.BGJobRuns gezählt)
         private bool _AllesLesen = false;        // "Alle Daten lesen" läuft: nach LoadTP_ZS noch die Parameter lesen
+        private bool _AllesSchreiben = false;    // "Alle Daten schreiben" läuft
+        private readonly object _Sperre = new object();   // für die drei Merker: ein Vorgang beginnt und endet je einmal
         private wTerminal _Terminal = null;
 
         public ISCLeserCOM _LC = null;
@@ -93,7 +95,7 @@ namespace LeserPlusManager
 
                     _Factory = new DuplexChannelFactory<ISCLeserCOM>(new InstanceContext(this), binding, lvURL);
                     _LC = _Factory.CreateChannel();
-                    ((ICommunicationObject)_LC).Faulted += (s, e) => ZeigeStatus(LangStr.UCL29);
+                    ((ICommunicationObject)_LC).Faulted += (s, e) => ErrOccurred(LangStr.UCL29);   // ends a running operation
                     _LC.Subscribe();
                     _LC.OpenAndDetect(lvCP, false, lvAEOC);
                 }
@@ -121,7 +123,7 @@ namespace LeserPlusManager
             }
             if (_LeserRow != null)
                 _LeserRow.ucLeserRef = null;
-            ZeigeStatus(LangStr.UCL2);
+            ErrOccurred(LangStr.UCL2);      // ends a running operation and shows UCL2
         }
         #endregion
 
@@ -191,37 +193,57 @@ namespace LeserPlusManager
             mnuTPHinzufuegen.IsEnabled = Verbunden && _CT != string.Empty && lvTP == null;
             mnuTPAuto.IsEnabled = Verbunden;
             mnuGeheZuTP.IsEnabled = lvTP != null;
-            mnuFetchLastEvents.IsEnabled = mnuEventsDT.IsEnabled = mnuAlleEvents.IsEnabled = mnuTerminal.IsEnabled = Verbunden;
-            mnuReadAllData.IsEnabled = mnuWriteAllData.IsEnabled = mnuTPDaten.IsEnabled = lvDB;
+            mnuFetchLastEvents.IsEnabled = Verbunden;
+            mnuEventsDT.IsEnabled = Verbunden;
+            mnuAlleEvents.IsEnabled = Verbunden;
+            mnuTerminal.IsEnabled = Verbunden;
+            mnuReadAllData.IsEnabled = lvDB;
+            mnuWriteAllData.IsEnabled = lvDB;
+            mnuTPDaten.IsEnabled = lvDB;
             mnuParameter.IsEnabled = lvDB && !IstJLeser;
         }
 
-        /// <summary>A long operation of this reader begins (BGStart) or ends (BGEnde); counted in AppGlobals.BGJobRuns.</summary>
-        private void BGStart()
+        /// <summary>
+        /// A long operation of this reader begins (false: it runs already) or ends (false: it had ended);
+        /// counted once in AppGlobals.BGJobRuns.
+        /// </summary>
+        private bool BGStart(ref bool pLaeuft)
         {
+            lock (_Sperre)
+            {
+                if (pLaeuft) return false;
+                pLaeuft = true;
+            }
             UI(() => AppGlobals.BGJobRuns.BGJob_Inc());
+            return true;
         }
 
-        private void BGEnde()
+        private bool BGEnde(ref bool pLaeuft)
         {
+            lock (_Sperre)
+            {
+                if (!pLaeuft) return false;
+                pLaeuft = false;
+            }
             UI(() => AppGlobals.BGJobRuns.BGJob_Dec());
+            return true;
         }
 
         /// <summary>Starts fetching events (HoleLetzte/DT/Alle): counted until EventsReadFinished or ErrOccurred.</summary>
         private void HoleEreignisse(Action<ISCLeserCOM> pHole)
         {
+            if (!BGStart(ref _EreignisseHolen))
+                return;
             _ErrOccured = null;
-            _EreignisseHolen = true;
-            BGStart();
-            try { pHole(_LC); }
-            catch { EreignisseEnde(); ZeigeStatus(LangStr.UCL29); }
-        }
-
-        private void EreignisseEnde()
-        {
-            if (!_EreignisseHolen) return;
-            _EreignisseHolen = false;
-            BGEnde();
+            try
+            {
+                pHole(_LC);
+            }
+            catch
+            {
+                BGEnde(ref _EreignisseHolen);
+                ZeigeStatus(LangStr.UCL29);
+            }
         }
 
         private void mnuVerbinden_Click(object sender, RoutedEventArgs e)
@@ -346,12 +368,19 @@ namespace LeserPlusManager
             if (_LeserRow.Update && MessageBox.Show(LangStr.UCL15 + Environment.NewLine + LangStr.UCL16 + Environment.NewLine + LangStr.UCL17,
                 LangStr.UCLM11, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 return;
+            if (!BGStart(ref _AllesLesen))
+                return;
             _ErrOccured = null;
-            _AllesLesen = true;
             ZeigeStatus(LangStr.UCL18);
-            BGStart();
-            try { _LC.LoadTP_ZS(); }
-            catch { _AllesLesen = false; BGEnde(); ZeigeStatus(LangStr.UCL29); }
+            try
+            {
+                _LC.LoadTP_ZS();
+            }
+            catch
+            {
+                BGEnde(ref _AllesLesen);
+                ZeigeStatus(LangStr.UCL29);
+            }
         }
 
         private void mnuTerminal_Click(object sender, RoutedEventArgs e)
@@ -383,7 +412,7 @@ namespace LeserPlusManager
         #region Ereignisse
         /// <summary>
         /// Takes events of this reader into pZiel: LeserID, LeserBez and Name filled, events already there
-        /// (same reader, TP and time) left out, the oldest dropped beyond LE_MaxE. UI thread.
+        /// (same reader, TP and time) left out; the live-event list drops its oldest beyond LE_MaxE. UI thread.
         /// </summary>
         private void UebernehmeEreignisse(dsProt.tblEventsDataTable pZiel, dsProt.tblEventsDataTable pNeu)
         {
@@ -403,7 +432,7 @@ namespace LeserPlusManager
                 if (lvDa.Add(lvN.LeserID + "|" + lvN.TP + "|" + lvN.Wann.Ticks))
                     pZiel.AddtblEventsRow(lvN);
             }
-            int lvMax = AppGlobals.Stammdaten.tblOptions[0].LE_MaxE;
+            int lvMax = (pZiel == AppGlobals.LiveEvents_DT) ? AppGlobals.Stammdaten.tblOptions[0].LE_MaxE : int.MaxValue;   // Prot keeps every event
             foreach (dsProt.tblEventsRow lvR in pZiel.OrderBy(x => x.Wann).Take(Math.Max(0, pZiel.Count - lvMax)).ToList())
                 pZiel.Rows.Remove(lvR);
             pZiel.AcceptChanges();
@@ -436,14 +465,28 @@ namespace LeserPlusManager
         /// </summary>
         private static dsStammdaten.tblZeitschema2Row[] Fenster(dsStammdaten.tblZeitschema1Row pZS, int pAnz)
         {
-            return pZS.GettblZeitschema2Rows().Take(pAnz).Concat(Enumerable.Repeat<dsStammdaten.tblZeitschema2Row>(null, pAnz)).Take(pAnz).ToArray();
+            dsStammdaten.tblZeitschema2Row[] lvAlle = pZS.GettblZeitschema2Rows();
+            dsStammdaten.tblZeitschema2Row[] lvF = new dsStammdaten.tblZeitschema2Row[pAnz];   // null = closed
+            Array.Copy(lvAlle, lvF, Math.Min(pAnz, lvAlle.Length));
+            return lvF;
         }
 
-        /// <summary>The 2 date ranges of a date schema; missing ones repeat the first or cover the years 2010..2031.</summary>
+        /// <summary>
+        /// The 2 date ranges of a date schema; a missing one is null, and SchemaZuDS sends for it the
+        /// years from 1 January of this year, 7 years on (FreiJahr). -2 ("Vollzugriff Datum") always has those.
+        /// </summary>
         private static dsStammdaten.tblZeitschema3Row[] Bereiche(dsStammdaten.tblZeitschema1Row pZS)
         {
-            return pZS.GettblZeitschema3Rows().Take(2).Concat(Enumerable.Repeat<dsStammdaten.tblZeitschema3Row>(null, 2)).Take(2).ToArray();
+            dsStammdaten.tblZeitschema3Row[] lvAlle = pZS.GettblZeitschema3Rows();
+            dsStammdaten.tblZeitschema3Row[] lvB = new dsStammdaten.tblZeitschema3Row[2];
+            if (pZS.ID == -2)
+                return lvB;
+            Array.Copy(lvAlle, lvB, Math.Min(2, lvAlle.Length));
+            return lvB;
         }
+
+        /// <summary>This year as the reader counts it (year ID, 10 = 2010).</summary>
+        private static byte FreiJahr { get { return (byte)(DateTime.Now.Year - 2000); } }
 
         public void mnuWriteAllData_Click(object sender, RoutedEventArgs e)
         {
@@ -479,8 +522,9 @@ namespace LeserPlusManager
                 }
             }
 
+            if (!BGStart(ref _AllesSchreiben))
+                return;
             _ErrOccured = null;
-            BGStart();
             ZeigeStatus(LangStr.UCL20);
             Task.Factory.StartNew(() =>
             {
@@ -488,7 +532,9 @@ namespace LeserPlusManager
                 {
                     _MRE_SaveTP_ZSFinished.Reset();
                     _LC.SaveTP_ZS(GeneralFunctions.ObjToByteArr(lvDS));
-                    if (!_MRE_SaveTP_ZSFinished.Wait(10 * 60 * 1000) || _ErrOccured != null)
+                    if (!_MRE_SaveTP_ZSFinished.Wait(10 * 60 * 1000))
+                        throw new Exception(LangStr.UCL3);
+                    if (_ErrOccured != null)
                         return;
 
                     ZeigeStatus(LangStr.UCL26);
@@ -519,7 +565,7 @@ namespace LeserPlusManager
                     });
                 }
                 catch (Exception ex) { ZeigeStatus(ex.Message); }
-                finally { BGEnde(); }
+                finally { BGEnde(ref _AllesSchreiben); }
             });
         }
 
@@ -534,7 +580,12 @@ namespace LeserPlusManager
                     n.ID = pID;
                     if (r == null)
                     {
-                        n.TagVon = 1; n.MonatVon = 1; n.JahrVon = (byte)(10 | (7 << 5)); n.TagBis = 31; n.MonatBis = 12;
+                        // no range: 1.1. of this year to 31.12. seven years on
+                        n.TagVon = 1;
+                        n.MonatVon = 1;
+                        n.JahrVon = (byte)(FreiJahr | (7 << 5));
+                        n.TagBis = 31;
+                        n.MonatBis = 12;
                     }
                     else
                     {
@@ -548,8 +599,12 @@ namespace LeserPlusManager
                             MessageBox.Show(pZS.Bez + LangStr.UCL25, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
                             return false;
                         }
+                        n.TagVon = r.TagVon;
+                        n.MonatVon = r.MonatVon;
                         // the reader keeps the start year (5 bits) and the years up to the end (3 bits) in one byte
-                        n.TagVon = r.TagVon; n.MonatVon = r.MonatVon; n.JahrVon = (byte)(r.JahrVon | ((r.JahrBis - r.JahrVon) << 5)); n.TagBis = r.TagBis; n.MonatBis = r.MonatBis;
+                        n.JahrVon = (byte)(r.JahrVon | ((r.JahrBis - r.JahrVon) << 5));
+                        n.TagBis = r.TagBis;
+                        n.MonatBis = r.MonatBis;
                     }
                     pDS.tblZeitschema3.AddtblZeitschema3Row(n);
                 }
@@ -560,9 +615,17 @@ namespace LeserPlusManager
                 n.ID = pID;
                 if (r != null)
                 {
-                    n.StdVon = r.StdVon; n.MinVon = r.MinVon; n.StdBis = r.StdBis; n.MinBis = r.MinBis;
-                    n.Montag = r.Montag; n.Dienstag = r.Dienstag; n.Mittwoch = r.Mittwoch; n.Donnerstag = r.Donnerstag;
-                    n.Freitag = r.Freitag; n.Samstag = r.Samstag; n.Sonntag = r.Sonntag;
+                    n.StdVon = r.StdVon;
+                    n.MinVon = r.MinVon;
+                    n.StdBis = r.StdBis;
+                    n.MinBis = r.MinBis;
+                    n.Montag = r.Montag;
+                    n.Dienstag = r.Dienstag;
+                    n.Mittwoch = r.Mittwoch;
+                    n.Donnerstag = r.Donnerstag;
+                    n.Freitag = r.Freitag;
+                    n.Samstag = r.Samstag;
+                    n.Sonntag = r.Sonntag;
                 }
                 pDS.tblZeitschema2.AddtblZeitschema2Row(n);
             }
@@ -580,7 +643,8 @@ namespace LeserPlusManager
                 _LeserRow = AppGlobals.Stammdaten.tblLeser.FirstOrDefault(x => x.SerienNr == pSerienNr);
                 if (_LeserRow != null)
                     _LeserRow.ucLeserRef = this;
-                txtTaster.Visibility = txtTasterDP.Visibility = pSupportStatus ? Visibility.Visible : Visibility.Collapsed;
+                txtTaster.Visibility = pSupportStatus ? Visibility.Visible : Visibility.Collapsed;
+                txtTasterDP.Visibility = txtTaster.Visibility;
                 ZeigeDaten();
                 txtStatus.Text = LangStr.UCL28;
             });
@@ -630,7 +694,7 @@ namespace LeserPlusManager
                         ZeigeStatus(LangStr.VEA);
                     }
                     catch (Exception ex) { ZeigeStatus(ex.Message); }
-                    finally { EreignisseEnde(); }
+                    finally { BGEnde(ref _EreignisseHolen); }
                 });
             });
         }
@@ -644,8 +708,15 @@ namespace LeserPlusManager
                 if (_AllesLesen && _LC != null)
                 {
                     ZeigeStatus(LangStr.UCL19);
-                    try { _LC.LoadCfg(); }
-                    catch { _AllesLesen = false; BGEnde(); ZeigeStatus(LangStr.UCL29); }
+                    try
+                    {
+                        _LC.LoadCfg();
+                    }
+                    catch
+                    {
+                        BGEnde(ref _AllesLesen);
+                        ZeigeStatus(LangStr.UCL29);
+                    }
                 }
             });
         }
@@ -699,27 +770,65 @@ namespace LeserPlusManager
         {
             dsTP_ZS.tblZeitschema2Row[] lvF = pTP.GettblZeitschema2Rows();
             dsTP_ZS.tblZeitschema3Row[] lvB = pTP.GettblZeitschema3Rows();
-            Func<byte, byte, byte, byte, bool[], string> lvFS = (sv, mv, sb, mb, t) => sv + ":" + mv + "-" + sb + ":" + mb + "/" + string.Join("", t.Select(x => x ? "1" : "0"));
-            string[] lvSoll = lvF.Select(r => lvFS(r.StdVon, r.MinVon, r.StdBis, r.MinBis, new[] { r.Montag, r.Dienstag, r.Mittwoch, r.Donnerstag, r.Freitag, r.Samstag, r.Sonntag }))
-                .Concat(lvB.Select(r => r.TagVon + "." + r.MonatVon + "." + (r.JahrVon & 0x1F) + "-" + r.TagBis + "." + r.MonatBis + "." + ((r.JahrVon & 0x1F) + (r.JahrVon >> 5)))).ToArray();
+            // the schema in the reader as text
+            List<string> lvSoll = new List<string>();
+            foreach (dsTP_ZS.tblZeitschema2Row r in lvF)
+                lvSoll.Add(FensterText(r.StdVon, r.MinVon, r.StdBis, r.MinBis, r.Montag, r.Dienstag, r.Mittwoch, r.Donnerstag, r.Freitag, r.Samstag, r.Sonntag));
+            foreach (dsTP_ZS.tblZeitschema3Row r in lvB)
+                lvSoll.Add(BereichText(r.TagVon, r.MonatVon, r.JahrVon & 0x1F, r.TagBis, r.MonatBis, (r.JahrVon & 0x1F) + (r.JahrVon >> 5)));
+
             byte lvTyp = (byte)(IstDatumsLeser ? eZSTyp.DatumUndZeitfenster : eZSTyp.NurZeitfenster);
-            foreach (dsStammdaten.tblZeitschema1Row lvZS in pSD.tblZeitschema1.Where(x => x.Typ == lvTyp))
+            foreach (dsStammdaten.tblZeitschema1Row lvZS in pSD.tblZeitschema1)
             {
-                string[] lvIst = Fenster(lvZS, lvF.Length).Select(r => r == null ? lvFS(0, 0, 0, 0, new bool[7])
-                        : lvFS(r.StdVon, r.MinVon, r.StdBis, r.MinBis, new[] { r.Montag, r.Dienstag, r.Mittwoch, r.Donnerstag, r.Freitag, r.Samstag, r.Sonntag }))
-                    .Concat(lvB.Length == 0 ? new string[0] : Bereiche(lvZS).Select(r => r == null ? "1.1.10-31.12.17" : r.TagVon + "." + r.MonatVon + "." + r.JahrVon + "-" + r.TagBis + "." + r.MonatBis + "." + r.JahrBis)).ToArray();
+                if (lvZS.Typ != lvTyp)
+                    continue;
+                // each schema of the data as SchemaZuDS sends it
+                List<string> lvIst = new List<string>();
+                foreach (dsStammdaten.tblZeitschema2Row r in Fenster(lvZS, lvF.Length))
+                {
+                    if (r == null)
+                        lvIst.Add(FensterText(0, 0, 0, 0, new bool[7]));
+                    else
+                        lvIst.Add(FensterText(r.StdVon, r.MinVon, r.StdBis, r.MinBis, r.Montag, r.Dienstag, r.Mittwoch, r.Donnerstag, r.Freitag, r.Samstag, r.Sonntag));
+                }
+                if (lvB.Length > 0)
+                {
+                    foreach (dsStammdaten.tblZeitschema3Row r in Bereiche(lvZS))
+                    {
+                        if (r == null)
+                            lvIst.Add(BereichText(1, 1, FreiJahr, 31, 12, FreiJahr + 7));
+                        else
+                            lvIst.Add(BereichText(r.TagVon, r.MonatVon, r.JahrVon, r.TagBis, r.MonatBis, r.JahrBis));
+                    }
+                }
                 if (lvIst.SequenceEqual(lvSoll))
                     return lvZS.Bez;
             }
 
             string lvName = (_LeserRow.Bez ?? string.Empty) + " " + pTP.ZeitschemaID;
-            while (pSD.tblZeitschema1.Any(x => x.Bez == lvName)) lvName += "'";
+            while (pSD.tblZeitschema1.Any(x => x.Bez == lvName))
+                lvName += "'";
             dsStammdaten.tblZeitschema1Row lvNeu = pSD.tblZeitschema1.AddtblZeitschema1Row(lvName, lvTyp, (byte)eZSSonderFunktion.Keine);
             foreach (dsTP_ZS.tblZeitschema2Row r in lvF)
                 pSD.tblZeitschema2.AddtblZeitschema2Row(lvNeu, r.StdVon, r.MinVon, r.StdBis, r.MinBis, r.Montag, r.Dienstag, r.Mittwoch, r.Donnerstag, r.Freitag, r.Samstag, r.Sonntag);
             foreach (dsTP_ZS.tblZeitschema3Row r in lvB)
                 pSD.tblZeitschema3.AddtblZeitschema3Row(lvNeu, r.TagVon, r.MonatVon, (byte)(r.JahrVon & 0x1F), r.TagBis, r.MonatBis, (byte)((r.JahrVon & 0x1F) + (r.JahrVon >> 5)));
             return lvName;
+        }
+
+        /// <summary>A time window as text, to compare schemas (hours:minutes from-to / Monday..Sunday as 1 or 0).</summary>
+        private static string FensterText(byte pStdVon, byte pMinVon, byte pStdBis, byte pMinBis, params bool[] pTage)
+        {
+            string lvText = pStdVon + ":" + pMinVon + "-" + pStdBis + ":" + pMinBis + "/";
+            foreach (bool lvTag in pTage)
+                lvText += lvTag ? "1" : "0";
+            return lvText;
+        }
+
+        /// <summary>A date range as text, to compare schemas (years as IDs).</summary>
+        private static string BereichText(byte pTagVon, byte pMonatVon, int pJahrVon, byte pTagBis, byte pMonatBis, int pJahrBis)
+        {
+            return pTagVon + "." + pMonatVon + "." + pJahrVon + "-" + pTagBis + "." + pMonatBis + "." + pJahrBis;
         }
 
         public void SaveTP_ZS_Finished()
@@ -741,7 +850,14 @@ namespace LeserPlusManager
                         r.ID = _LeserRow.ID;
                         AppGlobals.Stammdaten.tblLeserCfg7.AddtblLeserCfg7Row(r);
                     }
-                    r.Bit0 = pBit0; r.Bit1 = pBit1; r.Bit2 = pBit2; r.Bit3 = pBit3; r.Bit4 = pBit4; r.Bit5 = pBit5; r.Bit6 = pBit6; r.Bit7 = pBit7;
+                    r.Bit0 = pBit0;
+                    r.Bit1 = pBit1;
+                    r.Bit2 = pBit2;
+                    r.Bit3 = pBit3;
+                    r.Bit4 = pBit4;
+                    r.Bit5 = pBit5;
+                    r.Bit6 = pBit6;
+                    r.Bit7 = pBit7;
                     r.Schaltzeit = pSchaltzeit;
                     r.SZSekMin = pSekMin;
                     r.AcceptChanges();
@@ -766,8 +882,12 @@ namespace LeserPlusManager
                         r.ID = _LeserRow.ID;
                         AppGlobals.Stammdaten.tblLeserCfgJ.AddtblLeserCfgJRow(r);
                     }
-                    r.Modus = pModus; r.AnzahlTP = pAnzahlTP; r.AnzahlEvents = pAnzahlEvents; r.Schaltdauer = pSchaltdauer;
-                    r.TasterMax = pTasterMax; r.TPZS = pTPZS;
+                    r.Modus = pModus;
+                    r.AnzahlTP = pAnzahlTP;
+                    r.AnzahlEvents = pAnzahlEvents;
+                    r.Schaltdauer = pSchaltdauer;
+                    r.TasterMax = pTasterMax;
+                    r.TPZS = pTPZS;
                     foreach (dsStammdaten.tblLeserCfgJ_OFRow lvOF in r.GettblLeserCfgJ_OFRows())
                         lvOF.Delete();
                     for (int i = 0; i < pOUTFunc.Length; i++)
@@ -784,10 +904,8 @@ namespace LeserPlusManager
         /// <summary>The last step of "read all data" is done.</summary>
         private void AllesGelesen()
         {
-            if (!_AllesLesen) return;
-            _AllesLesen = false;
-            BGEnde();
-            ZeigeStatus(LangStr.VEA);
+            if (BGEnde(ref _AllesLesen))
+                ZeigeStatus(LangStr.VEA);
         }
 
         public void SaveCfgFinished()
@@ -802,18 +920,18 @@ namespace LeserPlusManager
             _MRE_LoadCfgFinished.Set();
             _MRE_SaveCfgFinished.Set();
             _MRE_SaveTP_ZSFinished.Set();
-            EreignisseEnde();                     // write-all ends in its own task
-            if (_AllesLesen)
-            {
-                _AllesLesen = false;
-                BGEnde();
-            }
+            BGEnde(ref _EreignisseHolen);      // write-all ends in its own task
+            BGEnde(ref _AllesLesen);
             ZeigeStatus(Text(pErr));
         }
 
         public void InitProgress(double pMax)
         {
-            UI(() => { pbFortschritt.Maximum = pMax; pbFortschritt.Value = 0; });
+            UI(() =>
+            {
+                pbFortschritt.Maximum = pMax;
+                pbFortschritt.Value = 0;
+            });
         }
 
         public void SetProgress(double pValue)

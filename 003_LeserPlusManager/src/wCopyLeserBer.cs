@@ -92,7 +92,7 @@ namespace LeserPlusManager
                                 // Copy each row
                                 CodaBib.dsStammdaten.tblLeserCfgJRow rowVon = rVon.tblLeserCfgJRow;
                                 CodaBib.dsStammdaten.tblLeserCfgJRow rowNeu = rIn.tblLeserCfgJRow;
-                                CopyDataRow(rowVon, rowNeu);
+                                CopyDataRow(rowVon, rowNeu, false);
 
                                 // Output Parameter
                                 CodaBib.dsStammdaten.tblLeserCfgJ_OFRow[] lOFvon = rVon.tblLeserCfgJRow.GettblLeserCfgJ_OFRows();
@@ -102,14 +102,14 @@ namespace LeserPlusManager
                                 // catch.
                                 for (int i = 0; i < lOFvon.Length; i++)
                                 {
-                                    CopyDataRow(lOFvon[i], lOFneu[i]);
+                                    CopyDataRow(lOFvon[i], lOFneu[i], true);
                                 }
                             }
                             else
                             {
                                 CodaBib.dsStammdaten.tblLeserCfg7Row rowVon = rVon.tblLeserCfg7Row;
                                 CodaBib.dsStammdaten.tblLeserCfg7Row rowNeu = rIn.tblLeserCfg7Row;
-                                CopyDataRow(rowVon, rowNeu);
+                                CopyDataRow(rowVon, rowNeu, false);
                             }
                             rIn.Update = true;
                             rIn.AcceptChanges();
@@ -124,13 +124,13 @@ namespace LeserPlusManager
         }
 
         /// <summary>
-        /// Copies every column except the first and last. With 6 columns, indices 1 to 4 are copied
-        /// and 0 and 5 kept.
+        /// Copies every column except the first (the ID), and with pNrBleibt also except the last (Nr of
+        /// an output row). With 6 columns and pNrBleibt, indices 1 to 4 are copied and 0 and 5 kept.
         /// </summary>
-        private void CopyDataRow(System.Data.DataRow pVon, System.Data.DataRow pIn)
+        private void CopyDataRow(System.Data.DataRow pVon, System.Data.DataRow pIn, bool pNrBleibt)
         {
-            int cnt = pIn.Table.Columns.Count;
-            for (int i = 1; i < cnt - 1; i++)
+            int cnt = pIn.Table.Columns.Count - (pNrBleibt ? 1 : 0);
+            for (int i = 1; i < cnt; i++)
             {
                 pIn[i] = pVon[i];
             }

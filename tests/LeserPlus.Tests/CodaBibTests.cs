@@ -121,6 +121,7 @@ namespace LeserPlus.Tests
       Assert.Equal((byte)eZSTyp.DatumUndZeitfenster, lvSD.tblZeitschema1[1].Typ);
       Assert.Equal(2, lvSD.tblZeitschema1[1].GettblZeitschema2Rows().Length);
       Assert.Equal(2, lvSD.tblZeitschema1[1].GettblZeitschema3Rows().Length);
+      Assert.All(lvSD.tblZeitschema3, z => Assert.True(z.JahrVon <= DateTime.Now.Year - 2000 && z.JahrBis >= DateTime.Now.Year - 2000 && z.JahrBis - z.JahrVon <= 7));
       Assert.All(lvSD.tblZeitschema2, z => Assert.True(z.StdVon == 0 && z.StdBis == 23 && z.MinBis == 59 && z.Montag && z.Sonntag));
     }
 
