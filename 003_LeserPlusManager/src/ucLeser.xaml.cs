@@ -440,12 +440,7 @@ namespace LeserPlusManager
 
         public void mnuFetchLastEvents_Click(object sender, RoutedEventArgs e)
         {
-            if (!AppGlobals.Licence.EreignisseHolenMoeglich)
-            {
-                MessageBox.Show(LangStr.OM2, string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
-                return;
-            }
-            if (_LC == null)
+            if (!EreignisseErlaubt() || _LC == null)
                 return;
             ZeigeStatus(LangStr.UCL5);
             HoleEreignisse(lc => lc.HoleLetzteEreignisse(LeserID));
