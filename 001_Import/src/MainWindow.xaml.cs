@@ -536,7 +536,7 @@ namespace Import
               lvNR.Berechtigung = Convert.ToByte(lvReader.GetString(4), 2);
 
               // Event
-              lvNR.SchaltEreignis = Convert.ToByte(lvReader.GetString(6), 2);
+              lvNR.SchaltEreignis = Convert.ToByte(lvReader.GetString(6), 16);
 
               _Prot.tblEvents.AddtblEventsRow(lvNR);
             }
