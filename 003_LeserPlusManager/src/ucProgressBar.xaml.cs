@@ -78,8 +78,10 @@ namespace LeserPlusManager
                 // of ActualWidth.
                 double pr = (this._Value / (this._MaxValue / 100));
                 // Uses the width at the time of setting; the bar is not redrawn on resize, and
-                // before layout ActualWidth is 0.
-                this.rectangle1.Width = (this.ActualWidth / 100) * pr;
+                // before layout ActualWidth is 0. While indeterminate the block keeps its width;
+                // leaving that mode applies the value.
+                if (!this._IsIntermediate)
+                    this.rectangle1.Width = (this.ActualWidth / 100) * pr;
             }
         }
 

@@ -52,6 +52,7 @@ namespace LeserPlusManager
 
                 btnCancel.IsEnabled = false;
                 btnAutoDetect.IsEnabled = false;
+                btnApply.IsEnabled = false;
                 progressBar1.IsIndeterminate = true;
                 _Task = Task.Factory.StartNew(() => ImportTask()).ContinueWith((Task a) => AfterImportTask());
             }
@@ -90,11 +91,13 @@ namespace LeserPlusManager
                         progressBar1.IsIndeterminate = false;
                         btnCancel.IsEnabled = true;
                         btnAutoDetect.IsEnabled = true;
+                        btnApply.IsEnabled = true;
                     }));
         }
 
         private void ImportTask()
         {
+            DuplexChannelFactory<CodaBib.ISCLeserCOM> channel1 = null;
             try
             {
                 _Working.Clear(); //also bei Mehrfachstart nicht doppelt enthalten
@@ -114,7 +117,6 @@ namespace LeserPlusManager
                 binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
                 binding.Security.Message.ClientCredentialType = MessageCredentialType.None;
 
-                DuplexChannelFactory<CodaBib.ISCLeserCOM> channel1;
                 // Service callbacks such as OpenDetectFinished and TestFinished are delivered to
                 // this window's methods.
                 InstanceContext ic = new InstanceContext(this);
@@ -157,6 +159,8 @@ namespace LeserPlusManager
             {
                 // Any failure empties the list, so OK adds no group.
                 _Working.Clear();
+                if (channel1 != null)
+                    channel1.Abort();
                 AddLogRow(ex.Message, Brushes.Red);
             }
             finally

@@ -38,8 +38,8 @@ namespace LeserPlusManager
             {
                 WebClient mClient = new WebClient();
                 mClient.Proxy = null;
-                string lvChangeLogDownloaded = mClient.DownloadString("http://updates.example/lpm/changelog.txt");
-                string lvPath = mClient.DownloadString("http://updates.example/lpm/version.txt");
+                string lvChangeLogDownloaded = mClient.DownloadString("https://updates.example/lpm/changelog.txt");
+                string lvPath = mClient.DownloadString("https://updates.example/lpm/version.txt");
                 string[] lvLS = lvPath.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                 if (lvLS.Length < 3)
                     throw new Exception(LangStr.UC4);
@@ -104,6 +104,9 @@ namespace LeserPlusManager
                 if (lvTempPath.EndsWith("\\") == false)
                     lvTempPath = lvTempPath + "\\";
                 string lvAusgabePfad = lvTempPath + Path.GetFileName(lvDLLoad);
+                // Only an installer from an https address is run, so that it comes from the server itself.
+                if (!lvDLLoad.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                    throw new Exception(LangStr.UC4);
 
                 mClient.DownloadFile(lvDLLoad, lvAusgabePfad);
                 Process.Start(lvAusgabePfad);

@@ -66,6 +66,7 @@ namespace LeserPlusManager
         private void btnGetListOfACP_Click(object sender, RoutedEventArgs e)
         {
 			this.lstVerfCP.Items.Clear();
+			DuplexChannelFactory<ISCLeserCOM> dcfp = null;
 			try
 			{
 
@@ -83,7 +84,7 @@ namespace LeserPlusManager
 				binc.Security.Message.ClientCredentialType = MessageCredentialType.None;
 				binc.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
 
-				DuplexChannelFactory<ISCLeserCOM> dcfp = new DuplexChannelFactory<ISCLeserCOM>(
+				dcfp = new DuplexChannelFactory<ISCLeserCOM>(
 					new InstanceContext(this),
 					binc,
 					"net.tcp://" + _Row.IP + ":" + _Row.Port.ToString() + "/LeserCOM_2211"
@@ -105,6 +106,8 @@ namespace LeserPlusManager
 			}
 			catch (Exception exc)
 			{
+				if (dcfp != null)
+					dcfp.Abort();
                 MessageBox.Show(exc.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 
