@@ -365,10 +365,10 @@ namespace LeserGateway
         {
           if (_TerminalMode==false)
           {
-            bool signaturSet = false;
+            bool lockTaken = false;
             try
             {
-              Monitor.Enter(_SkipPolling, ref signaturSet);
+              Monitor.Enter(_SkipPolling, ref lockTaken);
 
               if (_CTS.IsCancellationRequested) break;
 
@@ -486,7 +486,7 @@ namespace LeserGateway
             }
             finally
             {
-              if (signaturSet)
+              if (lockTaken)
                 Monitor.Exit(_SkipPolling);
             }
           }
@@ -526,10 +526,10 @@ namespace LeserGateway
         {
           if (_TerminalMode==false)
           {
-            bool signaturSet = false;
+            bool lockTaken = false;
             try
             {
-              Monitor.Enter(_SkipPolling, ref signaturSet);
+              Monitor.Enter(_SkipPolling, ref lockTaken);
 
               if (_CTS.IsCancellationRequested) break;
 
@@ -645,7 +645,7 @@ namespace LeserGateway
             }
             finally
             {
-              if (signaturSet)
+              if (lockTaken)
                 Monitor.Exit(_SkipPolling);
             }
           }
@@ -786,7 +786,7 @@ namespace LeserGateway
         newRow.SchaltEreignis = Convert.ToByte((Convert.ToInt32(pEvent.Substring(16, 2), 16) & 0xE0) >> 5);
         newRow.LeserID = pLeserID;
         pDT.AddtblEventsRow(newRow);
-        ((DataRow)newRow).AcceptChanges();    // Wird sonst in HoleAlle.. nicht geschrieben
+        newRow.AcceptChanges();    // Wird sonst in HoleAlle.. nicht geschrieben
         
         return newRow;
       }
@@ -837,7 +837,7 @@ namespace LeserGateway
         }
         newRow.LeserID = pLeserID;
         pDT.AddtblEventsRow(newRow);
-        ((DataRow)newRow).AcceptChanges();    // Wird sonst in HoleAlle.. nicht geschrieben
+        newRow.AcceptChanges();    // Wird sonst in HoleAlle.. nicht geschrieben
         
         return newRow;
       }
@@ -874,12 +874,12 @@ namespace LeserGateway
     {
       try
       {
-        bool signaturSet = false;
+        bool lockTaken = false;
         byte bits;
 
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
 
           if (_CTS.IsCancellationRequested) return;
 
@@ -915,7 +915,7 @@ namespace LeserGateway
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
@@ -944,10 +944,10 @@ namespace LeserGateway
     {
       try
       {
-        bool signaturSet = false;
+        bool lockTaken = false;
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
 
           if (_CTS.IsCancellationRequested) return;
 
@@ -1018,7 +1018,7 @@ namespace LeserGateway
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
@@ -1052,10 +1052,10 @@ namespace LeserGateway
     {
       try
       {
-        bool signaturSet = false;
+        bool lockTaken = false;
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
 
           if (_CTS.IsCancellationRequested) return;
 
@@ -1085,7 +1085,7 @@ namespace LeserGateway
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
@@ -1105,10 +1105,10 @@ namespace LeserGateway
     {
       try
       {
-        bool signaturSet = false;
+        bool lockTaken = false;
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
 
           if (_CTS.IsCancellationRequested) return;
 
@@ -1172,7 +1172,7 @@ namespace LeserGateway
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
@@ -1199,10 +1199,10 @@ namespace LeserGateway
     {
       try
       { 
-        bool signaturSet = false;
+        bool lockTaken = false;
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
 
           string leCmd = "FFLP0003EB";   // 7 or 8
           string lPcmd = "FFLP0004EC";   // 7 or 8
@@ -1240,7 +1240,7 @@ namespace LeserGateway
           // hole alle neuen Events
           if (aktPointer != dnPointer)
           {
-            cSendProgress sendProg = new cSendProgress(_CBChannel, dnPointer - aktPointer, 0.5, (int)_MaxEvents);
+            cSendProgress sendProg = new cSendProgress(_CBChannel, dnPointer - aktPointer, 0.5, _MaxEvents);
             while (aktPointer != dnPointer)
             {
               if (aktPointer >= _MaxEvents - 1)  // +1
@@ -1261,7 +1261,7 @@ namespace LeserGateway
               sendProg.SendNextValue();
             }
             sendProg.SendMax();
-            ((DataTable)dtEvents).AcceptChanges();
+            dtEvents.AcceptChanges();
 
             // "FFSP0004XXXX":    "Sende Leser Pointer der zuletzt geladenen Daten" --> diesen merkt sich der Leser und benützt ihn zur Berechnung der FIFO.
             WriteLine(sPcmd + aktPointer.ToString("X4"), _MitCRC);   // "X4" uppercase ... HEX-Zahl mit FüllZeichen "0" auf 4 Stellen
@@ -1276,7 +1276,7 @@ namespace LeserGateway
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
@@ -1299,10 +1299,10 @@ namespace LeserGateway
     {
       try
       {
-        bool signaturSet = false;
+        bool lockTaken = false;
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
 
           dsProt.tblEventsDataTable dtEvents = new dsProt.tblEventsDataTable();
           cSendProgress sendProg = new cSendProgress(_CBChannel, _MaxEvents, 0.95);
@@ -1326,18 +1326,18 @@ namespace LeserGateway
             // Nur Ereignisse im gewünschten Zeitbereich behalten: liegt der soeben eingefügte außerhalb, wird er entfernt
             if ((row != null) && ((row.Wann < pVon) || (row.Wann > pBis)))
             {
-              ((DataRow)row).Delete();
+              row.Delete();
             }
             sendProg.SendNextValue();
           }
           sendProg.SendMax();
-          ((DataTable)dtEvents).AcceptChanges();
+          dtEvents.AcceptChanges();
           _CBChannel.EventsReadFinished(GeneralFunctions.ObjToByteArr(dtEvents));
           _LastStillAlive = DateTime.Now;
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }  //try
@@ -1363,13 +1363,13 @@ namespace LeserGateway
     {
       try
       { 
-        bool signaturSet = false;
+        bool lockTaken = false;
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
           
           dsProt.tblEventsDataTable dtEvents = new dsProt.tblEventsDataTable();
-          cSendProgress sendProg = new cSendProgress(_CBChannel, (int)_MaxEvents, 0.95);
+          cSendProgress sendProg = new cSendProgress(_CBChannel, _MaxEvents, 0.95);
 
           // holt alle Events des Lesers in dtEvents
           for (int c = 0; c < _MaxEvents; c++)
@@ -1388,13 +1388,13 @@ namespace LeserGateway
             sendProg.SendNextValue();
           }
           sendProg.SendMax();
-          ((DataTable)dtEvents).AcceptChanges();
+          dtEvents.AcceptChanges();
           _CBChannel.EventsReadFinished(GeneralFunctions.ObjToByteArr(dtEvents));
           _LastStillAlive = DateTime.Now;
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
@@ -1421,10 +1421,10 @@ namespace LeserGateway
     {
       try
       {
-        bool signaturSet = false;
+        bool lockTaken = false;
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
 
           if (_CTS.IsCancellationRequested) return;
 
@@ -1532,7 +1532,7 @@ namespace LeserGateway
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
@@ -1559,12 +1559,12 @@ namespace LeserGateway
     {
       try
       {
-        bool signaturSet = false;
+        bool lockTaken = false;
         dsTP_ZS dsTP_ZS = new dsTP_ZS();
 
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
 
           if (_CTS.IsCancellationRequested) return;
           string sRef = ((_LeserTyp == eLeserTyp.Leser8J_ZF) || (_LeserTyp == eLeserTyp.Leser8J_DT)) ? "LAST" : "FFLP0002";
@@ -1697,7 +1697,7 @@ namespace LeserGateway
               dsTP_ZS.tblZeitschema2.AddtblZeitschema2Row(r2);
             }
           }
-          ((DataSet)dsTP_ZS).AcceptChanges();
+          dsTP_ZS.AcceptChanges();
 
           _CBChannel.SetStatusText("LG5");
 
@@ -1706,7 +1706,7 @@ namespace LeserGateway
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
@@ -1735,10 +1735,10 @@ namespace LeserGateway
       {
         string arg = pState ? "1" : "0";
 
-        bool signaturSet = false;
+        bool lockTaken = false;
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
 
           if (_CTS.IsCancellationRequested) return;
           WriteLine(_FF + "CR" + arg, _MitCRC);
@@ -1749,7 +1749,7 @@ namespace LeserGateway
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
@@ -1767,15 +1767,15 @@ namespace LeserGateway
     /// 
     public void TerminalOnOff(bool pOn)
     {
-      bool signaturSet = false;
+      bool lockTaken = false;
       try
       {
-        Monitor.Enter(_SkipPolling, ref signaturSet);
+        Monitor.Enter(_SkipPolling, ref lockTaken);
         _TerminalMode = pOn;
       }
       finally
       {
-        if (signaturSet)
+        if (lockTaken)
           Monitor.Exit(_SkipPolling);
       }
     }
@@ -1788,15 +1788,15 @@ namespace LeserGateway
       {
         try
         {
-          bool signaturSet = false;
+          bool lockTaken = false;
           try
           {
-            Monitor.Enter(_SkipPolling, ref signaturSet);
+            Monitor.Enter(_SkipPolling, ref lockTaken);
             WriteLine(pToSend, false);
           }
           finally
           {
-            if (signaturSet)
+            if (lockTaken)
               Monitor.Exit(_SkipPolling);
           }
         }
@@ -1817,15 +1817,15 @@ namespace LeserGateway
     {
       try
       {
-        bool signaturSet = false;
+        bool lockTaken = false;
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
           WriteLine(pSend, false);
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
@@ -1838,10 +1838,10 @@ namespace LeserGateway
     {
       try
       {
-        bool signaturSet = false;
+        bool lockTaken = false;
         try
         {
-          Monitor.Enter(_SkipPolling, ref signaturSet);
+          Monitor.Enter(_SkipPolling, ref lockTaken);
           WriteLine(pSend, false);
           if (!_MRE_DataReceived.Wait(_TimeoutMS, _CTS.Token))
             throw new Exception("Send_Wait() Timeout");     // damit sollte eine "Endlosschleife" nicht mehr auftreten
@@ -1849,7 +1849,7 @@ namespace LeserGateway
         }
         finally
         {
-          if (signaturSet)
+          if (lockTaken)
             Monitor.Exit(_SkipPolling);
         }
       }
