@@ -133,8 +133,7 @@ namespace LeserPlusManager
                 try
                 {
                     AppHelpers.SaveSD_BGTask().Wait();   // the file is read below
-                    DateTime d = DateTime.Now;
-                    _SaveDlg.FileName = "Backup_" + d.ToString("ddMMyyyy_HHmmss");
+                    _SaveDlg.FileName = "Backup_" + DateTime.Now.ToString("ddMMyyyy_HHmmss");
                     if (_SaveDlg.ShowDialog() == true) //OK-Click
                     {//Backup sichern (Stammdaten und Prot)
                         cBackup bak = new cBackup();

@@ -18,7 +18,7 @@ namespace LeserPlusManager
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Any non-zero index counts as true.
-            return System.Convert.ToInt32(value) == 0 ? false : true;
+            return System.Convert.ToInt32(value) != 0;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace LeserPlusManager
         {
             // Only the check box label is produced; editing goes through IsChecked, so conversion
             // back is never needed.
-            return System.Convert.ToBoolean(value) ? LeserPlusManager.LangStr.LC9 : LeserPlusManager.LangStr.LC8;
+            return System.Convert.ToBoolean(value) ? LangStr.LC9 : LangStr.LC8;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

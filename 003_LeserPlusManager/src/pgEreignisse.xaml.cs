@@ -121,31 +121,31 @@ namespace LeserPlusManager
                     try
                         {
                         using (FileStream stream = new FileStream(_SaveDlg.FileName, FileMode.Create, FileAccess.Write))
-                            using (System.IO.StreamWriter sw = new StreamWriter(stream))
+                            using (StreamWriter sw = new StreamWriter(stream))
                             {
                             sw.WriteLine("Leser Bezeichnung;Transponder;Name;Wann;Berechtigung;Schalt Ereignis");
-                            dsProt.tblEventsRow rowView;
+                            dsProt.tblEventsRow row;
                             // Items follows the grid's current filter and sort, so the file holds
                             // exactly the rows being shown, newest first.
                             foreach (object o in dataGrid1.Items)
                                 {
-                                rowView = ((DataRowView)o).Row as dsProt.tblEventsRow;
-                                sw.Write(rowView.LeserBez);
+                                row = ((DataRowView)o).Row as dsProt.tblEventsRow;
+                                sw.Write(row.LeserBez);
                                 sw.Write(';');
-                                sw.Write(rowView.TP);
+                                sw.Write(row.TP);
                                 sw.Write(';');
                                 // Name can be DBNull, and reading it through the typed property
                                 // would throw, so an empty field is written in its place.
-                                if (!rowView.IsNameNull())
-                                    sw.Write(rowView.Name);
+                                if (!row.IsNameNull())
+                                    sw.Write(row.Name);
                                 sw.Write(';');
-                                sw.Write(rowView.Wann.ToString("dd.MM.yyyy HH:mm:ss"));
+                                sw.Write(row.Wann.ToString("dd.MM.yyyy HH:mm:ss"));
                                 sw.Write(';');
                                 // The same converters as the grid columns are used so the exported
                                 // text matches what is shown on screen.
-                                sw.Write(_EreignissBerechtigungConverter.Convert(rowView.Berechtigung, typeof(string), null, System.Globalization.CultureInfo.InvariantCulture));
+                                sw.Write(_EreignissBerechtigungConverter.Convert(row.Berechtigung, typeof(string), null, System.Globalization.CultureInfo.InvariantCulture));
                                 sw.Write(';');
-                                sw.WriteLine(_EreignissSchaltEreignisConverter.Convert(rowView.SchaltEreignis, typeof(string), null, System.Globalization.CultureInfo.InvariantCulture));
+                                sw.WriteLine(_EreignissSchaltEreignisConverter.Convert(row.SchaltEreignis, typeof(string), null, System.Globalization.CultureInfo.InvariantCulture));
                                 }
                             }
                         }

@@ -52,7 +52,7 @@ namespace LeserPlusManager
 			AppGlobals.Stammdaten.tblZeitschema3.RowChanged += new DataRowChangeEventHandler(this.tblZeitschema3_RowChanged);
 
 
-			this._DT_SF.AddtblStdMinRow(0, LangStr.SF_Keine);
+			this._DT_SF.AddtblStdMinRow((byte)eZSSonderFunktion.Keine, LangStr.SF_Keine);
 			this._DT_SF.AddtblStdMinRow((byte)eZSSonderFunktion.SF00, LangStr.SF_00);
 			this._DT_SF.AddtblStdMinRow((byte)eZSSonderFunktion.FF, LangStr.SF_FF);
 			this._DT_SF.AddtblStdMinRow((byte)eZSSonderFunktion.SF07, LangStr.SF_07);
@@ -262,8 +262,7 @@ namespace LeserPlusManager
 				while (r1 != null);
 
 				eZSTyp t = frm.rbNurZeitfenster.IsChecked.GetValueOrDefault() ? eZSTyp.NurZeitfenster : eZSTyp.DatumUndZeitfenster;
-				byte zsTyp = (byte)t;
-				r1 = AppGlobals.Stammdaten.tblZeitschema1.AddtblZeitschema1Row(s, zsTyp, (byte)eZSSonderFunktion.Keine);
+				r1 = AppGlobals.Stammdaten.tblZeitschema1.AddtblZeitschema1Row(s, (byte)t, (byte)eZSSonderFunktion.Keine);
 				r1.AcceptChanges();
 
 				// A time-window-only schema gets 4 windows; a date schema gets 2 windows plus 2
@@ -299,7 +298,7 @@ namespace LeserPlusManager
 			// Rows with ID -1 or -2 are read-only in all three grids.
 			if (r.ID == -1 || r.ID == -2) { e.Cancel = true; }
 			// The special-function column can only be edited for Typ 1.
-			if (e.Column.DisplayIndex == 2 && r.Typ != 1) { e.Cancel = true; }
+			if (e.Column.DisplayIndex == 2 && r.Typ != (byte)eZSTyp.DatumUndZeitfenster) { e.Cancel = true; }
 		}
 
 		private void dataGrid2_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
@@ -326,7 +325,7 @@ namespace LeserPlusManager
 				this._DV2.RowFilter = "ID = " + r.ID.ToString();
 				this._DV3.RowFilter = "ID = " + r.ID.ToString();
 				// The date grid is active only for Typ 1 schemas.
-				this.dataGrid3.IsEnabled = r.Typ == 1;
+				this.dataGrid3.IsEnabled = r.Typ == (byte)eZSTyp.DatumUndZeitfenster;
 			}
 			else 
 			{

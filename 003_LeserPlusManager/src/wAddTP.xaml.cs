@@ -64,7 +64,7 @@ namespace LeserPlusManager
                     try
                     {
                         // Only checks that each pair parses as hex; the value is discarded.
-                        var B = Convert.ToByte(textBox1.Text.Substring(i,2), 16);
+                        Convert.ToByte(textBox1.Text.Substring(i,2), 16);
                     }
                     catch
                     {

@@ -86,13 +86,13 @@ namespace LeserPlusManager
         private void AfterImportTask()
         {
             //Verwende AfterImportTask sowohl bei Erfolg ODER Mißerfolg
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
                     {
                         progressBar1.IsIndeterminate = false;
                         btnCancel.IsEnabled = true;
                         btnAutoDetect.IsEnabled = true;
                         btnApply.IsEnabled = true;
-                    }));
+                    });
         }
 
         private void ImportTask()
@@ -175,7 +175,7 @@ namespace LeserPlusManager
         /// </summary>
         private void AddLogRow(string pText, System.Windows.Media.Brush pBrush)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
                     {
                         TextRange textRange = new TextRange(
                              richTextBox1.Document.ContentEnd,
@@ -186,7 +186,7 @@ namespace LeserPlusManager
                         textRange.ApplyPropertyValue(TextElement.ForegroundProperty, pBrush);
 
                         richTextBox1.ScrollToEnd();
-                    }));
+                    });
         }
         #region ISCLeserCOM
         /// <summary>

@@ -4,7 +4,7 @@ using System.Windows;
 namespace LeserPlusManager
 {
     /// <summary>
-    /// Copy configuration data from one laser to another if same readertype.
+    /// Copy configuration data from one reader to another if same readertype.
     /// </summary>
     public partial class wCopyLeserBer : Window
     {
@@ -47,22 +47,22 @@ namespace LeserPlusManager
                     {
                         CodaBib.dsStammdaten.tblLeserRow rVon = AppGlobals.Stammdaten.tblLeser.FindByID((int)this.cmbVon.SelectedValue); // Source row (old)
                         CodaBib.dsStammdaten.tblLeserRow rIn = AppGlobals.Stammdaten.tblLeser.FindByID((int)this.cmbIn.SelectedValue); // Destination row (in)
-                        // Route and Tlr are separate groupings of the reader types: Leser8J_DT
+                        // Datum and J are separate groupings of the reader types: Leser8J_DT
                         // belongs to both, so a pair can match on one check and fail the other.
-                        bool bVonIsRoute = (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8JA)) || (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
-                        bool bInIsRoute = (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8JA)) || (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
-                        bool bVonIsTlr = (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_ZF)) || (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
-                        bool bInIsTlr = (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_ZF)) || (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
+                        bool bVonIstDatumsLeser = (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8JA)) || (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
+                        bool bInIstDatumsLeser = (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8JA)) || (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
+                        bool bVonIstJLeser = (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_ZF)) || (rVon.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
+                        bool bInIstJLeser = (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_ZF)) || (rIn.Typ == Convert.ToByte(CodaBib.eLeserTyp.Leser8J_DT));
 
                         // Both type checks run before any data is touched, so a mismatch never
                         // leaves a half-copied state.
-                        if (this.cbCopyTPBer.IsChecked == true && (bInIsRoute != bVonIsRoute)) { throw new Exception(LangStr.CLB6); }
-                        if (this.cbCopyConfig.IsChecked == true && (bInIsTlr != bVonIsTlr)) { throw new Exception(LangStr.CLB7); }
+                        if (this.cbCopyTPBer.IsChecked == true && (bInIstDatumsLeser != bVonIstDatumsLeser)) { throw new Exception(LangStr.CLB6); }
+                        if (this.cbCopyConfig.IsChecked == true && (bInIstJLeser != bVonIstJLeser)) { throw new Exception(LangStr.CLB7); }
 
-                        // Transponder calibration values
+                        // Transponder Berechtigungen
                         if (this.cbCopyTPBer.IsChecked == true)
                         {
-                            // Calibration lives per transponder person in columns named by each
+                            // Berechtigungen live per transponder person in columns named by each
                             // reader, so every person row is rewritten, not just the reader row.
                             foreach (CodaBib.dsStammdaten.tblTPPersonRow r in AppGlobals.Stammdaten.tblTPPerson)
                             {
@@ -87,7 +87,7 @@ namespace LeserPlusManager
                         // Reader config
                         if (this.cbCopyConfig.IsChecked == true)
                         {
-                            if (bVonIsTlr)
+                            if (bVonIstJLeser)
                             {
                                 // Copy each row
                                 CodaBib.dsStammdaten.tblLeserCfgJRow rowVon = rVon.tblLeserCfgJRow;

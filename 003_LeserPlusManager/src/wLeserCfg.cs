@@ -39,8 +39,8 @@ namespace LeserPlusManager
             _RowC = pRow.tblLeserCfg7Row;
 
             // Table for sec
-            _SekDT.AddtblStdMinRow((byte)0, "0");
-            _SekDT.AddtblStdMinRow((byte)1, "0,5");
+            _SekDT.AddtblStdMinRow(0, "0");
+            _SekDT.AddtblStdMinRow(1, "0,5");
             for (byte i = 0; i <= 127; i++)
             {
                 if (i > 0 && i < 127)
@@ -119,7 +119,7 @@ namespace LeserPlusManager
                     }
 
                     // Update data
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         // Setting null first forces the bindings to re-read values the load wrote
                         // into the same row objects.
@@ -130,7 +130,7 @@ namespace LeserPlusManager
                         this.gBButtons.DataContext = _Row;
 
                         new wVorgangErfolgreich(2).ShowDialog();
-                    }));
+                    });
                 }
             }
             catch (Exception ex) { AppHelpers.ShowExc(ex); }
