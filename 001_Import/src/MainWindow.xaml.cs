@@ -96,7 +96,7 @@ namespace Import
         GeneralFunctions.SD_ApplyDefaults(_SD); // Default-Werte zuweisen
         _Prot = new dsProt();
 
-        using (_Con = new System.Data.OleDb.OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + _FileToImport))
+        using (_Con = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + _FileToImport))
         {
           _Con.Open();
 
@@ -421,13 +421,13 @@ namespace Import
                 if (_Zeitschemas2.ContainsKey(lvZS))
                 {
                   dsStammdaten.tblZeitschema1Row lvZSR = _Zeitschemas2[lvZS];
-                  string lvVon = lvReader.GetString(4);
+                  string lvLeserListe = lvReader.GetString(4);
                   // Column 4 lists old reader IDs separated by ';'. Empty parts are skipped, so
                   // "3;5;" gives 3 and 5. IDs of readers that were not imported are ignored. A
                   // non-numeric part throws an exception, which ends the transponder import.
-                  string[] lvLender = lvVon.Split(';');
+                  string[] lvLeserIDs = lvLeserListe.Split(';');
 
-                  foreach (string lvA in lvLender)
+                  foreach (string lvA in lvLeserIDs)
                   {
                     if (lvA != String.Empty)
                     {
