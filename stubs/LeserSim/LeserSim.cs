@@ -1,5 +1,5 @@
 // Stand-in for an RFID access-control reader (no reader is attached to these machines).
-// It speaks the reader's serial protocol as SHLeserCOM reads it (shared PROTOCOL.md) on standard
+// It speaks the reader's serial protocol as SHLeserCOM reads it on standard
 // input/output, which socat joins to a pseudo-terminal that the gateway opens as its serial port:
 //   socat pty,raw,echo=0,link=/tmp/ttyLESER0 EXEC:"mono bin/LeserSim.exe XRDV27AD /tmp/leser0.ctl"
 // Models: XRDV17AC XRDV18AD XRDV27AD XRDV47AF XRDV37AE (7-family), LESER_8J_ZF LESER_8J_DT (J);
