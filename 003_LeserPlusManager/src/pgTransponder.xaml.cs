@@ -17,7 +17,7 @@ namespace LeserPlusManager
     {
         private DataView _DV = new DataView(AppGlobals.Stammdaten.tblTPPerson);
         private Dictionary<DataGridColumn, dsStammdaten.tblLeserRow> _ColA = new Dictionary<DataGridColumn, dsStammdaten.tblLeserRow>();
-        private cTransponderConverter6 _Conv6 = new cTransponderConverter6();
+        private cTransponderConverter6 _TransponderConverter6 = new cTransponderConverter6();
 
         public pgTransponder()
         {
@@ -62,7 +62,7 @@ namespace LeserPlusManager
                 MyCenteredCheckBoxColumn lvA = new MyCenteredCheckBoxColumn
                 {
                     Header = lvL.Bez,
-                    Binding = new Binding("[" + lvL.ColA_Tbl.ColumnName + "]") { Converter = _Conv6 }
+                    Binding = new Binding("[" + lvL.ColA_Tbl.ColumnName + "]") { Converter = _TransponderConverter6 }
                 };
                 dgTP.Columns.Add(lvA);
                 _ColA.Add(lvA, lvL);

@@ -13,11 +13,11 @@ namespace LeserPlusManager
         /// Block width while indeterminate; it slides from -60 to the right edge plus 60, so it
         /// starts and ends fully hidden.
         /// </summary>
-        private const int IntermediateWidth = 50;
+        private const int IndeterminateWidth = 50;
         Storyboard sb;
         private Thickness _DefaultMargin = new Thickness(0);
-        private Thickness _IntermediateFrom = new Thickness(-60,0,0,0);
-        private bool _IsIntermediate = false;
+        private Thickness _IndeterminateFrom = new Thickness(-60,0,0,0);
+        private bool _IsIndeterminate = false;
         private double _MaxValue = 100;
         private double _Value = 0;
 
@@ -31,16 +31,16 @@ namespace LeserPlusManager
         {
             get
             {
-                return _IsIntermediate;
+                return _IsIndeterminate;
             }
             set
             {
-                if (_IsIntermediate != value)
+                if (_IsIndeterminate != value)
                 {
-                    _IsIntermediate = value;
+                    _IsIndeterminate = value;
                     if (value)
                     {
-                        this.rectangle1.Width = IntermediateWidth;
+                        this.rectangle1.Width = IndeterminateWidth;
                         sb.Begin();
                     }
                     else
@@ -80,25 +80,25 @@ namespace LeserPlusManager
                 // Uses the width at the time of setting; the bar is not redrawn on resize, and
                 // before layout ActualWidth is 0. While indeterminate the block keeps its width;
                 // leaving that mode applies the value.
-                if (!this._IsIntermediate)
+                if (!this._IsIndeterminate)
                     this.rectangle1.Width = (this.ActualWidth / 100) * pr;
             }
         }
 
-        public Thickness IntermediateFrom
+        public Thickness IndeterminateFrom
         {
             get
             {
-                return _IntermediateFrom;
+                return _IndeterminateFrom;
             }
         }
 
-        public Thickness IntermediateTo
+        public Thickness IndeterminateTo
         {
             get
             {
                 // Recomputed on each read so the animation end follows the current width.
-                return new Thickness(this.ActualWidth + 50 + 10, 0, 0, 0);
+                return new Thickness(this.ActualWidth + IndeterminateWidth + 10, 0, 0, 0);
             }
         }
     }

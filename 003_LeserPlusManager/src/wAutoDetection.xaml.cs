@@ -97,7 +97,7 @@ namespace LeserPlusManager
 
         private void ImportTask()
         {
-            DuplexChannelFactory<CodaBib.ISCLeserCOM> channel1 = null;
+            DuplexChannelFactory<CodaBib.ISCLeserCOM> channel = null;
             try
             {
                 _Working.Clear(); //also bei Mehrfachstart nicht doppelt enthalten
@@ -121,21 +121,21 @@ namespace LeserPlusManager
                 // this window's methods.
                 InstanceContext ic = new InstanceContext(this);
 
-                channel1 = new DuplexChannelFactory<ISCLeserCOM>(ic, binding, "net.tcp://127.0.0.1:5001/LeserCOM_2211");
-                ISCLeserCOM myproxy1 = channel1.CreateChannel();
+                channel = new DuplexChannelFactory<ISCLeserCOM>(ic, binding, "net.tcp://127.0.0.1:5001/LeserCOM_2211");
+                ISCLeserCOM proxy = channel.CreateChannel();
 
-                myproxy1.Subscribe();
-                string[] myArray = myproxy1.GetListofAvailableCOMPorts();
-                if (myArray != null)
+                proxy.Subscribe();
+                string[] ports = proxy.GetListofAvailableCOMPorts();
+                if (ports != null)
                 {
-                    foreach (string com in myArray)
+                    foreach (string com in ports)
                     {
                         AddLogRow(LangStr.AE8 + com, Brushes.Black);
                         // Clearing the flag and the event before each probe stops a previous
                         // port's result from counting for this one.
                         _OpenAndDetected = false;
                         _MRE.Reset();
-                        myproxy1.OpenAndDetect(com, true, 0);
+                        proxy.OpenAndDetect(com, true, 0);
                         // Waits up to 20,000 ms for TestFinished. A port that times out or isn't
                         // detected is skipped without a log row.
                         if (_MRE.WaitOne(1000 * 20))
@@ -149,8 +149,8 @@ namespace LeserPlusManager
 
                     }
                 }
-                myproxy1.StopAndClose();
-                channel1.Close();
+                proxy.StopAndClose();
+                channel.Close();
 
                 AddLogRow("\n" + LangStr.AE5, Brushes.Black);
                 AddLogRow(_Working.Count.ToString() + LangStr.AE6, Brushes.Black);
@@ -159,8 +159,8 @@ namespace LeserPlusManager
             {
                 // Any failure empties the list, so OK adds no group.
                 _Working.Clear();
-                if (channel1 != null)
-                    channel1.Abort();
+                if (channel != null)
+                    channel.Abort();
                 AddLogRow(ex.Message, Brushes.Red);
             }
             finally

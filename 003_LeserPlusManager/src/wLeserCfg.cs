@@ -110,12 +110,12 @@ namespace LeserPlusManager
                     // Error in load config?
                     if (rUCLeser._ErrOccured != null)
                     {
-                        string lc2;
+                        string errText;
                         // Codes starting with LGE are keys into the language strings; other texts
                         // are shown as they are.
-                        if (rUCLeser._ErrOccured.StartsWith("LGE")) { lc2 = LangStr.GetValue(rUCLeser._ErrOccured); }
-                        else { lc2 = rUCLeser._ErrOccured; }
-                        throw new Exception(lc2);
+                        if (rUCLeser._ErrOccured.StartsWith("LGE")) { errText = LangStr.GetValue(rUCLeser._ErrOccured); }
+                        else { errText = rUCLeser._ErrOccured; }
+                        throw new Exception(errText);
                     }
 
                     // Update data
@@ -169,10 +169,10 @@ namespace LeserPlusManager
                     // Error in save config?
                     if (rUCLeser._ErrOccured != null)
                     {
-                        string lc2;
-                        if (rUCLeser._ErrOccured.StartsWith("LGE")) { lc2 = LangStr.GetValue(rUCLeser._ErrOccured); }
-                        else { lc2 = rUCLeser._ErrOccured; }
-                        throw new Exception(lc2);
+                        string errText;
+                        if (rUCLeser._ErrOccured.StartsWith("LGE")) { errText = LangStr.GetValue(rUCLeser._ErrOccured); }
+                        else { errText = rUCLeser._ErrOccured; }
+                        throw new Exception(errText);
                     }
 
                     Application.Current.Dispatcher.Invoke((Action)(() => new wVorgangErfolgreich(2).ShowDialog()));

@@ -47,11 +47,11 @@ namespace LeserPlusManager
             dataGrid2.ItemsSource = _DV2;
 
             // Readers of Typ 30 or 51 take time schemes of Typ 1, all others Typ 0.
-            byte eLT = pLR.Typ == 30 || pLR.Typ == 51
-                ? (byte)1
-                : (byte)0;
+            byte zsTyp = pLR.Typ == (byte)eLeserTyp.Leser8JA || pLR.Typ == (byte)eLeserTyp.Leser8J_DT
+                ? (byte)eZSTyp.DatumUndZeitfenster
+                : (byte)eZSTyp.NurZeitfenster;
 
-            _DVZS.RowFilter = $"Typ = {eLT}";
+            _DVZS.RowFilter = $"Typ = {zsTyp}";
             comboBox1.ItemsSource = _DVZS;
             if (comboBox1.Items.Count > 0)
                 comboBox1.SelectedIndex = 0;
@@ -65,7 +65,7 @@ namespace LeserPlusManager
         private void CommandBinding_BBCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             if (this.IsLoaded)
-                e.CanExecute = dataGrid2.SelectedItems.Count > 0; ;
+                e.CanExecute = dataGrid2.SelectedItems.Count > 0;
         }
 
         private void CommandBinding_BBExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -100,7 +100,7 @@ namespace LeserPlusManager
         private void CommandBinding_BFCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             if (this.IsLoaded)
-                e.CanExecute = dataGrid1.SelectedItems.Count > 0; ;
+                e.CanExecute = dataGrid1.SelectedItems.Count > 0;
         }
 
         private void CommandBinding_BFExecuted(object sender, ExecutedRoutedEventArgs e)

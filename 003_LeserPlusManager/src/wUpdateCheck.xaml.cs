@@ -36,11 +36,11 @@ namespace LeserPlusManager
         {
             try
             {
-                WebClient mClient = new WebClient();
-                mClient.Proxy = null;
-                string lvChangeLogDownloaded = mClient.DownloadString("https://updates.example/lpm/changelog.txt");
-                string lvPath = mClient.DownloadString("https://updates.example/lpm/version.txt");
-                string[] lvLS = lvPath.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+                WebClient lvClient = new WebClient();
+                lvClient.Proxy = null;
+                string lvChangeLogDownloaded = lvClient.DownloadString("https://updates.example/lpm/changelog.txt");
+                string lvVersionInfo = lvClient.DownloadString("https://updates.example/lpm/version.txt");
+                string[] lvLS = lvVersionInfo.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                 if (lvLS.Length < 3)
                     throw new Exception(LangStr.UC4);
 
@@ -97,8 +97,8 @@ namespace LeserPlusManager
         {
             try
             {
-                WebClient mClient = new WebClient();
-                mClient.Proxy = null;
+                WebClient lvClient = new WebClient();
+                lvClient.Proxy = null;
                 string lvDLLoad = Environment.Is64BitOperatingSystem ? _64BitPfad : _32BitPfad;
                 string lvTempPath = Path.GetTempPath();
                 if (lvTempPath.EndsWith("\\") == false)
@@ -108,7 +108,7 @@ namespace LeserPlusManager
                 if (!lvDLLoad.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                     throw new Exception(LangStr.UC4);
 
-                mClient.DownloadFile(lvDLLoad, lvAusgabePfad);
+                lvClient.DownloadFile(lvDLLoad, lvAusgabePfad);
                 Process.Start(lvAusgabePfad);
 
                 Environment.Exit(0);

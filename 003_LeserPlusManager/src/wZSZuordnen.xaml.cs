@@ -26,8 +26,8 @@ namespace LeserPlusManager
         }
         private void _cvs_Filter(object sender, FilterEventArgs e)
         {
-            var lrv = e.Item as dsStammdaten.tblZeitschema1Row;
-            e.Accepted = lrv.Typ == _NotwTyp;
+            var row = e.Item as dsStammdaten.tblZeitschema1Row;
+            e.Accepted = row.Typ == _NotwTyp;
         }        
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {   

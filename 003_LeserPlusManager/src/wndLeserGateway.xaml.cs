@@ -37,9 +37,9 @@ namespace LeserPlusManager
 
             // Copies the existing ports into the scratch table so deletions and additions can be
             // discarded on cancel.
-            foreach (var CP in _Row.GettblLG_CPRows().ToList())
+            foreach (var cpRow in _Row.GettblLG_CPRows())
             {
-                _DT_Tmp.AddtblLG_CPRow(pRow, CP.CP);
+                _DT_Tmp.AddtblLG_CPRow(pRow, cpRow.CP);
             }
 
 			// A detached row is a new gateway not yet in the table; it gets a default colour.
@@ -52,9 +52,7 @@ namespace LeserPlusManager
 			// names stored in Farbe.
 			foreach (var pi in typeof(Brushes).GetProperties())
 			{
-				BrushConverter b = new BrushConverter();
-				var x = (Brush)b.ConvertFromString(pi.Name);
-				_WPFBrushes.Add(new WPFBrush(pi.Name, x));
+				_WPFBrushes.Add(new WPFBrush(pi.Name, (Brush)new BrushConverter().ConvertFromString(pi.Name)));
 			}
 
             this.cmbColors.ItemsSource = _WPFBrushes;
@@ -66,48 +64,48 @@ namespace LeserPlusManager
         private void btnGetListOfACP_Click(object sender, RoutedEventArgs e)
         {
 			this.lstVerfCP.Items.Clear();
-			DuplexChannelFactory<ISCLeserCOM> dcfp = null;
+			DuplexChannelFactory<ISCLeserCOM> channel = null;
 			try
 			{
 
 				// The service is reached without transport or message security, with quotas raised
 				// to 10,000,000 bytes for large replies.
-				NetTcpBinding binc = new NetTcpBinding();
-				binc.MaxBufferPoolSize = 10000000;
-				binc.MaxBufferSize = 10000000;
-				binc.MaxReceivedMessageSize = 10000000;
-				binc.ReaderQuotas.MaxArrayLength = 10000000;
-				binc.ReaderQuotas.MaxBytesPerRead = 10000000;
-				binc.ReaderQuotas.MaxNameTableCharCount = 10000000;
-				binc.ReaderQuotas.MaxStringContentLength = 10000000;
-				binc.Security.Mode = SecurityMode.None;
-				binc.Security.Message.ClientCredentialType = MessageCredentialType.None;
-				binc.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+				NetTcpBinding binding = new NetTcpBinding();
+				binding.MaxBufferPoolSize = 10000000;
+				binding.MaxBufferSize = 10000000;
+				binding.MaxReceivedMessageSize = 10000000;
+				binding.ReaderQuotas.MaxArrayLength = 10000000;
+				binding.ReaderQuotas.MaxBytesPerRead = 10000000;
+				binding.ReaderQuotas.MaxNameTableCharCount = 10000000;
+				binding.ReaderQuotas.MaxStringContentLength = 10000000;
+				binding.Security.Mode = SecurityMode.None;
+				binding.Security.Message.ClientCredentialType = MessageCredentialType.None;
+				binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
 
-				dcfp = new DuplexChannelFactory<ISCLeserCOM>(
+				channel = new DuplexChannelFactory<ISCLeserCOM>(
 					new InstanceContext(this),
-					binc,
+					binding,
 					"net.tcp://" + _Row.IP + ":" + _Row.Port.ToString() + "/LeserCOM_2211"
 					);
 
-				ISCLeserCOM proxyp = dcfp.CreateChannel();
+				ISCLeserCOM proxy = channel.CreateChannel();
 
-				string[] List = proxyp.GetListofAvailableCOMPorts();
-				if (List != null)
+				string[] ports = proxy.GetListofAvailableCOMPorts();
+				if (ports != null)
 				{
-					foreach (var LI in List)
+					foreach (var port in ports)
 					{
-						this.lstVerfCP.Items.Add(LI);
+						this.lstVerfCP.Items.Add(port);
 					}
 				}
 				// The service is told to stop before the factory is closed.
-				proxyp.StopAndClose();
-				dcfp.Close();
+				proxy.StopAndClose();
+				channel.Close();
 			}
 			catch (Exception exc)
 			{
-				if (dcfp != null)
-					dcfp.Abort();
+				if (channel != null)
+					channel.Abort();
                 MessageBox.Show(exc.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 
@@ -120,8 +118,8 @@ namespace LeserPlusManager
                 // With no list item selected this is null.
                 string schnittstelle = (string) lstVerfCP.SelectedItem;
                 // Ignores a port already in the list so each port appears once.
-                var Row = _DT_Tmp.FirstOrDefault(x => x.CP == schnittstelle);
-                if (Row == null)
+                var row = _DT_Tmp.FirstOrDefault(x => x.CP == schnittstelle);
+                if (row == null)
                     _DT_Tmp.AddtblLG_CPRow(_Row, schnittstelle);
             }
             catch (Exception exc)
@@ -132,7 +130,7 @@ namespace LeserPlusManager
 
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
-            mnuDel.IsEnabled = !(dataGrid1.SelectedItem == null);
+            mnuDel.IsEnabled = dataGrid1.SelectedItem != null;
             mnuDelAll.IsEnabled = _DT_Tmp.Rows.Count > 0;
         }
 
@@ -283,9 +281,9 @@ namespace LeserPlusManager
     /// </summary>
     class WPFBrush
     {
-        public WPFBrush(string name, Brush pTheBrush)
+        public WPFBrush(string pName, Brush pTheBrush)
         {
-            Name = name;
+            Name = pName;
             TheBrush = pTheBrush;
         }
         public string Name { get; set; }
