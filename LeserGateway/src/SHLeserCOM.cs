@@ -431,27 +431,27 @@ namespace LeserGateway
                 try
                 {
                   int counter = 0;            // zaehlt die Schleifendurchgaenge
-                  ushort pLEP = Convert.ToUInt16(lastLEP.Substring(4, 4), 16);   // holt eine 4stellige HEX-Zahl für den aktuelle Ereignis-Zeiger aus dem Event (ab 0).
+                  ushort aktLEP = Convert.ToUInt16(lastLEP.Substring(4, 4), 16);   // holt eine 4stellige HEX-Zahl für den aktuelle Ereignis-Zeiger aus dem Event (ab 0).
 
-                  if (pLEP == 65535)
+                  if (aktLEP == 65535)
                   {
-                    pLEP = 0;                 // Somit wird, falls keine Events vorhanden sind, das FFFF ignoriert
+                    aktLEP = 0;                 // Somit wird, falls keine Events vorhanden sind, das FFFF ignoriert
                     oldLastEventPtr = (ushort)(_MaxEvents - 1);
                   }
                   else
                   {
                     if (first)
                     {
-                      counter = (pLEP - pLastLiveEvents);      // Der _LastEventPointer minus die von SC sich gemerkte Anzahl, um zu schauen, wieweit der Logger in der Zwischenzeit nachgelegt hat
+                      counter = (aktLEP - pLastLiveEvents);      // Der _LastEventPointer minus die von SC sich gemerkte Anzahl, um zu schauen, wieweit der Logger in der Zwischenzeit nachgelegt hat
                       if (counter < 0) counter = _MaxEvents + counter;
                     }
                     else
                     {
                       counter = oldLastEventPtr;  // oldLastEventPtr wurde zuvor mit _LastEventPtr geladen: _LastEventPtr: siehe Leser-Protokoll-Beschreibung
                     }
-                    oldLastEventPtr = pLEP;
+                    oldLastEventPtr = aktLEP;
                   }
-                  while (counter != pLEP)
+                  while (counter != aktLEP)
                   {   // *=MaxEvents
                     if (counter >= _MaxEvents - 1) counter = 0; else counter++;   // *
 
@@ -589,27 +589,27 @@ namespace LeserGateway
                 try
                 {
                   int counter = 0; // zaehlt die Schleifendurchgaenge
-                  ushort pLEP = Convert.ToUInt16(lastLEP.Substring(3, 4), 16);   // holt eine 4stellige HEX-Zahl für den aktuelle Ereignis-Zeiger aus dem Event (ab 0).
+                  ushort aktLEP = Convert.ToUInt16(lastLEP.Substring(3, 4), 16);   // holt eine 4stellige HEX-Zahl für den aktuelle Ereignis-Zeiger aus dem Event (ab 0).
 
-                  if (pLEP == 65535)
+                  if (aktLEP == 65535)
                   {
-                    pLEP = 0;                 // Somit wird, falls keine Events vorhanden sind, das FFFF ignoriert
+                    aktLEP = 0;                 // Somit wird, falls keine Events vorhanden sind, das FFFF ignoriert
                     oldLastEventPtr = (ushort)(_MaxEvents - 1);
                   }
                   else
                   {
                     if (first)
                     {
-                      counter = (pLEP - pLastLiveEvents); // Der LEP minus die von SC sich gemerkte Anzahl, um zu schauen, wieweit der Logger in der Zwischenzeit nachgelegt hat
+                      counter = (aktLEP - pLastLiveEvents); // Der LEP minus die von SC sich gemerkte Anzahl, um zu schauen, wieweit der Logger in der Zwischenzeit nachgelegt hat
                       if (counter < 0) counter = _MaxEvents + counter;
                     }
                     else
                     {
                       counter = oldLastEventPtr; // oldLastEventPtr wurde zuvor mit _LastEventPtr geladen: _LastEventPtr: siehe Leser-Protokoll-Beschreibung
                     }
-                    oldLastEventPtr = pLEP;
+                    oldLastEventPtr = aktLEP;
                   }
-                  while (counter != pLEP)
+                  while (counter != aktLEP)
                   {   // *=MaxEvents
                     if (counter >= _MaxEvents - 1) counter = 0; else counter++; // *
 
@@ -770,17 +770,17 @@ namespace LeserGateway
         dsProt.tblEventsRow newRow = pDT.NewtblEventsRow();
 
         //2C4E1E5410200FA0A00E
-        int t1 = Convert.ToInt32(pEvent.Substring(14, 2), 16) & 0x3F;
-        string s = t1.ToString("X2");
-        t1 = Convert.ToInt32(s);
-        int t2 = Convert.ToInt32(pEvent.Substring(16, 2), 16) & 0x1F;
-        s = t2.ToString("X2");
-        t2 = Convert.ToInt32(s);
-        int t3 = Convert.ToInt32(pEvent.Substring(18, 2)) + 2000;
-        int t4 = Convert.ToInt32(pEvent.Substring(12, 2));
-        int t5 = Convert.ToInt32(pEvent.Substring(10, 2));
-        DateTime t0 = new DateTime(t3, t2, t1, t4, t5, 0);
-        newRow.Wann = t0.AddTicks(pDownloadPtr);
+        int tag = Convert.ToInt32(pEvent.Substring(14, 2), 16) & 0x3F;
+        string s = tag.ToString("X2");
+        tag = Convert.ToInt32(s);
+        int monat = Convert.ToInt32(pEvent.Substring(16, 2), 16) & 0x1F;
+        s = monat.ToString("X2");
+        monat = Convert.ToInt32(s);
+        int jahr = Convert.ToInt32(pEvent.Substring(18, 2)) + 2000;
+        int stunde = Convert.ToInt32(pEvent.Substring(12, 2));
+        int minute = Convert.ToInt32(pEvent.Substring(10, 2));
+        DateTime zeit = new DateTime(jahr, monat, tag, stunde, minute, 0);
+        newRow.Wann = zeit.AddTicks(pDownloadPtr);
         newRow.TP = pEvent.Substring(0, 10);
         newRow.Berechtigung = Convert.ToByte((Convert.ToInt32(pEvent.Substring(14, 2), 16) & 0xC0) >> 6);
         newRow.SchaltEreignis = Convert.ToByte((Convert.ToInt32(pEvent.Substring(16, 2), 16) & 0xE0) >> 5);
@@ -815,14 +815,14 @@ namespace LeserGateway
       {     // z.B. 2932110209050710020000002D000000800014580D
         dsProt.tblEventsRow newRow = pDT.NewtblEventsRow();
 
-        int t1 = Convert.ToInt32(pEvent.Substring(0, 2));
-        int t2 = Convert.ToInt32(pEvent.Substring(2, 2));
-        int t3 = Convert.ToInt32(pEvent.Substring(4, 2)) + 2000;
-        int t4 = Convert.ToInt32(pEvent.Substring(6, 2));
-        int t5 = Convert.ToInt32(pEvent.Substring(8, 2));
-        int t6 = Convert.ToInt32(pEvent.Substring(10, 2));
-        DateTime t0 = new DateTime(t3, t2, t1, t4, t5, t6);
-        newRow.Wann = t0.AddTicks(pDownloadPtr);
+        int tag = Convert.ToInt32(pEvent.Substring(0, 2));
+        int monat = Convert.ToInt32(pEvent.Substring(2, 2));
+        int jahr = Convert.ToInt32(pEvent.Substring(4, 2)) + 2000;
+        int stunde = Convert.ToInt32(pEvent.Substring(6, 2));
+        int minute = Convert.ToInt32(pEvent.Substring(8, 2));
+        int sekunde = Convert.ToInt32(pEvent.Substring(10, 2));
+        DateTime zeit = new DateTime(jahr, monat, tag, stunde, minute, sekunde);
+        newRow.Wann = zeit.AddTicks(pDownloadPtr);
         if (_LeserTyp == eLeserTyp.LeserBorcersAcut)
         {
           newRow.TP = pEvent.Substring(12, 14);
