@@ -41,7 +41,7 @@ namespace LeserPlusManager
 
         /// <summary>
         /// The _Task check and the disabled buttons prevent a second run from starting. The
-        /// continuation re-enables the buttons whether or not ImportTask succeeded.
+        /// continuation re-enables the buttons whether or not AutoDetectTask succeeded.
         /// </summary>
         private void btnAutoDetect_Click(object sender, RoutedEventArgs e)
         {
@@ -54,7 +54,7 @@ namespace LeserPlusManager
                 btnAutoDetect.IsEnabled = false;
                 btnApply.IsEnabled = false;
                 progressBar1.IsIndeterminate = true;
-                _Task = Task.Factory.StartNew(() => ImportTask()).ContinueWith((Task a) => AfterImportTask());
+                _Task = Task.Factory.StartNew(() => AutoDetectTask()).ContinueWith((Task a) => AfterAutoDetectTask());
             }
         }
 
@@ -83,9 +83,9 @@ namespace LeserPlusManager
         /// <summary>
         /// Runs on a pool thread, so UI changes must go through the Dispatcher.
         /// </summary>
-        private void AfterImportTask()
+        private void AfterAutoDetectTask()
         {
-            //Verwende AfterImportTask sowohl bei Erfolg ODER Mißerfolg
+            //Verwende AfterAutoDetectTask sowohl bei Erfolg ODER Mißerfolg
             this.Dispatcher.Invoke(() =>
                     {
                         progressBar1.IsIndeterminate = false;
@@ -95,7 +95,7 @@ namespace LeserPlusManager
                     });
         }
 
-        private void ImportTask()
+        private void AutoDetectTask()
         {
             DuplexChannelFactory<CodaBib.ISCLeserCOM> channel = null;
             try
@@ -248,7 +248,7 @@ namespace LeserPlusManager
         }
 
         /// <summary>
-        /// Releases the wait in ImportTask for the current port.
+        /// Releases the wait in AutoDetectTask for the current port.
         /// </summary>
         public void TestFinished()
         {
